@@ -9,14 +9,6 @@ namespace LorroRel
 
     using System.Windows.Forms;
 
-    using ColorSlider;
-
-    using LorroRel.Service;
-    using LorroRel.Service.ParameterServices;
-    using LorroRel.Service.SelectionFilter;
-    using LorroRel.Service.DB;
-    using LorroRel.Enums;
-
 #pragma warning disable CS1591
 
     [Transaction(TransactionMode.Manual)]

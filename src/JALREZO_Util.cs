@@ -220,11 +220,11 @@ namespace LorroRel
       {
         if ((v.GetType().ToString() == "Autodesk.Revit.DB.View3D"))
         {
-          // Appending "XXX" guarantees at least three characters, so Substring(0, 3) cannot throw
+          // Appending "XXXXXXX" guarantees at least seven characters, so Substring(0, 7) cannot throw
           // on a short view name.
-          string name = v.Name + "XXX";
+          string name = v.Name + "XXXXXXX";
 
-          if (name.Substring(0, 3) == "JALREZO")
+          if (name.Substring(0, 7) == "JALREZO")
           {
             exists = true;
           }
