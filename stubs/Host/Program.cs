@@ -93,6 +93,8 @@ namespace Host
                 var line = new List<string> { e.Id.ToString(), e.GetType().Name, e.Name };
                 if (e.Location is LocationPoint lp) line.Add("at " + lp.Point);
                 if (e.Location is LocationCurve lc) line.Add("from " + lc.Curve.GetEndPoint(0) + " to " + lc.Curve.GetEndPoint(1));
+                if (e is GlobalParameter g) line.Add("value " + ((dynamic)g.GetValue()).Value);
+                if (e is View v) line.AddRange(v.GetFilters().Select(f => "filter " + f + (v.GetFilterVisibility(f) ? " shown" : " hidden")));
                 line.AddRange(e.Parameters.Cast<Parameter>().Where(p => p.AsValueString() != null).Select(p => p.ToString()));
                 ConnectorSet cons = (e as FamilyInstance)?.MEPModel.ConnectorManager.Connectors ?? (e as Autodesk.Revit.DB.Electrical.CableTray)?.ConnectorManager.Connectors;
                 if (cons != null)
