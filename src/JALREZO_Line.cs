@@ -254,8 +254,9 @@ namespace LorroRel
                                 double height = startCable.get_Parameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM).AsDouble();
                                 double width2 = 0.24;
 
-                                // look for next point in array
-                                for (int j = i + 1; j < nCount; j++)
+                                // look for next point in array: a "PT" is its own target, a "CT"
+                                // marker takes the next "PT"
+                                for (int j = i; j < nCount; j++)
                                 {
                                     if (pt[j].type == "PT")
                                     {

@@ -1,0 +1,175 @@
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Electrical;
+using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.UI;
+using Xunit;
+
+namespace LorroRel.Tests
+{
+    /// <summary>Runs as a user makes them: a START of a series family, and a run laid from it by the add-in's line.</summary>
+    public class RunTests : AddinTest
+    {
+        public RunTests()
+        {
+            Start();
+            JALREZO_Util.JALREZO_Initialize(app, doc);
+        }
+
+        protected FamilyInstance PlaceStart(string family = "JALREZO_TERMINAL_XCP-HP", string tag = "XCP-HP 2500A AL") => Add(() =>
+        {
+            Family f;
+            if (!doc.LoadFamily("c:\\JALREZO_Zucchini\\REVITM\\families\\routing\\" + family + ".rfa", out f))
+                f = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Single(x => x.Name == family);
+            var s = (FamilySymbol)doc.GetElement(f.GetFamilySymbolIds().First());
+            s.Activate();
+            var fi = doc.Create.NewFamilyInstance(XYZ.Zero, s, StructuralType.NonStructural);
+            fi.LookupParameter("Series").Set(tag);
+            return fi;
+        });
+
+        protected void Lay(FamilyInstance start, params XYZ[] points)
+        {
+            var line = App.Globals.guLine;
+            line.Reset();
+            line.Add("START", ((LocationPoint)start.Location).Point, null);
+            foreach (var p in points) line.Add("PT", p, null);
+            line.Rebuild(doc, start);
+        }
+
+        protected T[] All<T>() where T : Element => new FilteredElementCollector(doc).OfClass(typeof(T)).Cast<T>().ToArray();
+        protected FamilyInstance[] Fittings() => All<FamilyInstance>().Where(f => f.Symbol.Family.Name.StartsWith("JALREZO_CT_elbow")).ToArray();
+        protected FamilyInstance End(FamilyInstance start) => All<FamilyInstance>().Single(f => f != start && f.Symbol.Family.Name.StartsWith("JALREZO_TERMINAL"));
+        protected static Connector Only(ConnectorSet set) => set.Cast<Connector>().Single();
+        protected static Connector Free(CableTray t) => t.ConnectorManager.Connectors.Cast<Connector>().Single(c => !c.IsConnected);
+        protected static Connector[] Partners(Connector c) => c.AllRefs.Cast<Connector>().ToArray();
+
+        /// <summary>A run up 3 ft then 4 ft along X: terminal, tray, elbow, tray, END.</summary>
+        protected FamilyInstance UpThenRight()
+        {
+            var start = PlaceStart();
+            Lay(start, new XYZ(0, 0, 3), new XYZ(4, 0, 3));
+            return start;
+        }
+
+        [Fact]
+        public void AdjustLineFormatLaysTheRunAgainInItsSeries()
+        {
+            var start = UpThenRight();
+            int before = All<Element>().Length;
+            Assert.Equal(Result.Succeeded, Run<JALREZO_RotatePath>(start.Id.ToString()));
+
+            var pts = App.Globals.guLine.pt;
+            Assert.Equal(new[] { "START", "CT", "PT", "CT", "PT" }, pts.Take(5).Select(p => p.type));
+            Assert.True(pts[2].pos.IsAlmostEqualTo(new XYZ(0, 0, 3), 1e-9) && pts[4].pos.IsAlmostEqualTo(new XYZ(4, 0, 3), 1e-9));
+            Assert.Null(pts[5]);
+
+            Assert.Equal(before, All<Element>().Length);
+            var trays = All<CableTray>();
+            Assert.Equal(2, trays.Length);
+            Assert.All(trays, t => Assert.Equal("XCP-HP 2500A AL", t.Name));
+            Assert.All(trays, t => Assert.Equal("JALREZO_LINE_L1", t.LookupParameter("JALREZO_LABEL").AsString()));
+            var elbow = Fittings().Single();
+            Assert.Equal("JALREZO_CT_elbow_VERT", elbow.Name);
+            Assert.Equal(2, elbow.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Count(c => c.IsConnected));
+            var end = End(start);
+            var endConnector = Only(end.MEPModel.ConnectorManager.Connectors);
+            Assert.True(endConnector.Origin.IsAlmostEqualTo(new XYZ(4, 0, 3), 1e-9));
+            Assert.True(endConnector.CoordinateSystem.BasisZ.IsAlmostEqualTo(new XYZ(-1, 0, 0), 1e-9));
+            Assert.Equal(trays[1], Partners(endConnector).Single().Owner);
+            Assert.Equal("XCP-HP 2500A AL", end.LookupParameter("Series").AsString());
+            Assert.Equal(0.6, trays[0].get_Parameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM).AsDouble(), 9);
+        }
+
+        [Fact]
+        public void AdjustLineFormatNeedsAConnector()
+        {
+            File.WriteAllText("c:\\JALREZO_Zucchini\\REVITM\\families\\routing\\JALREZO_TERMINAL_NONE.rfa", "category;-2008150\nparameter;Series;\"XCP-HP 2500A AL\"\n");
+            var start = PlaceStart("JALREZO_TERMINAL_NONE");
+            Assert.Equal(Result.Succeeded, Run<JALREZO_RotatePath>(start.Id.ToString()));
+            Assert.Contains("Error E19: ", output.ToString());
+        }
+
+        [Fact]
+        public void AdjustLineFormatKeepsEveryPointOfAStraightJoint()
+        {
+            var start = PlaceStart();
+            Lay(start, new XYZ(0, 0, 3), new XYZ(0, 0, 6), new XYZ(4, 0, 6));
+            var trays = All<CableTray>();
+            Assert.Equal(3, trays.Length);
+            Assert.Contains(Partners(trays[0].ConnectorManager.Connectors.Cast<Connector>().Single(c => c.Id == 1)), c => c.Owner == trays[1]);
+            Assert.Single(Fittings());
+
+            Assert.Equal(Result.Succeeded, Run<JALREZO_RotatePath>(start.Id.ToString()));
+            Assert.Equal(new[] { "START", "CT", "CT", "PT", "PT", "CT", "PT" }, App.Globals.guLine.pt.Take(7).Select(p => p.type));
+            Assert.Equal(3, All<CableTray>().Length);
+            Assert.True(((LocationPoint)Fittings().Single().Location).Point.IsAlmostEqualTo(new XYZ(0, 0, 6), 1e-9));
+            Assert.True(Only(End(start).MEPModel.ConnectorManager.Connectors).Origin.IsAlmostEqualTo(new XYZ(4, 0, 6), 1e-9));
+        }
+
+        [Fact]
+        public void TurnsAlongTheConnectorAxesOffsetTheNewTrayTowardsTheTurn()
+        {
+            var start = PlaceStart();
+            Lay(start, new XYZ(0, 0, 3), new XYZ(0, 5, 3));
+            var trays = All<CableTray>();
+            var first = (Line)((LocationCurve)trays[0].Location).Curve;
+            var second = (Line)((LocationCurve)trays[1].Location).Curve;
+            // Along BasisY the new tray starts half the START's H (0.4 ft) sideways; the old end is pulled back as much.
+            Assert.True(first.GetEndPoint(1).IsAlmostEqualTo(new XYZ(0, 0, 2.8), 1e-9));
+            Assert.True(second.GetEndPoint(0).IsAlmostEqualTo(new XYZ(0, 0.2, 3), 1e-9));
+            var elbow = Fittings().Single();
+            Assert.True(((LocationPoint)elbow.Location).Point.IsAlmostEqualTo(new XYZ(0, 0, 3), 1e-9));
+            Assert.Equal(0.4, elbow.LookupParameter("Width").AsDouble(), 9);
+        }
+
+        [Fact]
+        public void CloseSegmentPlacesTheSeriesEndAtTheFreeEnd()
+        {
+            var start = UpThenRight();
+            Add(() => { doc.Delete(End(start).Id); return start; });
+            var tray = All<CableTray>()[1];
+            Assert.Equal(Result.Succeeded, Run<JALREZO_EndPath>(tray.Id.ToString()));
+            var c = Only(End(start).MEPModel.ConnectorManager.Connectors);
+            Assert.True(c.Origin.IsAlmostEqualTo(new XYZ(4, 0, 3), 1e-9));
+            Assert.True(c.CoordinateSystem.BasisZ.IsAlmostEqualTo(new XYZ(-1, 0, 0), 1e-9));
+            Assert.True(c.CoordinateSystem.BasisY.IsAlmostEqualTo(new XYZ(0, 0, 1), 1e-9));
+            Assert.Equal(tray, Partners(c).Single().Owner);
+        }
+
+        [Fact]
+        public void CloseSegmentNeedsASeriesTrayPick()
+        {
+            var start = PlaceStart();
+            var tray = Add(() => CableTray.Create(doc, JALREZO_Util.FindCableTrayTypeId(doc, "Cable Tray with Fittings"), XYZ.Zero, XYZ.BasisX, ElementId.InvalidElementId));
+            int count = All<Element>().Length;
+            Assert.Equal(Result.Cancelled, Run<JALREZO_EndPath>(tray.Id.ToString()));
+            Assert.Equal(Result.Succeeded, Run<JALREZO_EndPath>(start.Id.ToString()));
+            Assert.Equal(count, All<Element>().Length);
+        }
+
+        [Fact]
+        public void MergeElbowEndsTheRunWhereTheElbowStood()
+        {
+            var start = UpThenRight();
+            var second = All<CableTray>()[1];
+            Add(() => { doc.Delete(End(start).Id); doc.Delete(second.Id); return start; });
+            var elbow = Fittings().Single();
+            Assert.Equal(Result.Succeeded, Run<JALREZO_ForgePath>(elbow.Id.ToString()));
+            Assert.Empty(Fittings());
+            Assert.True(Free(All<CableTray>().Single()).Origin.IsAlmostEqualTo(new XYZ(0, 0, 3), 1e-9));
+        }
+
+        [Fact]
+        public void MergeElbowRefusesAJoinedElbowOrAnotherFitting()
+        {
+            var start = UpThenRight();
+            Assert.Equal(Result.Succeeded, Run<JALREZO_ForgePath>(Fittings().Single().Id.ToString()));
+            Assert.Contains("Error E08: ", output.ToString());
+            Assert.Equal(Result.Succeeded, Run<JALREZO_ForgePath>(start.Id.ToString()));
+            Assert.Contains("Error E07: ", output.ToString());
+            Assert.Single(Fittings());
+        }
+    }
+}
