@@ -41,7 +41,7 @@ namespace LorroRel {
     int row = 2;
 
     public bool OpenXfile() {
-      // Overwrites any earlier export at the fixed path held in the static filename field.
+      // Overwrites any earlier export at the fixed path held in the filename field.
       sw = new StreamWriter(filename);
       row = 2;
       return (true);
@@ -90,7 +90,7 @@ namespace LorroRel {
       if (sw != null) {
         sw.Close();
         // The count shown is row - 2, e.g. three WriteXfile calls give 5 - 2 = 3.
-        TaskDialog.Show("Calberix PathPlus", "Points exported to ZALRIDOR: " + ((int)(row - 2)).ToString());
+        TaskDialog.Show("Calberix PathPlus", "Points exported to " + partner + ": " + ((int)(row - 2)).ToString());
       }
     } // closeXfile
 
@@ -154,7 +154,9 @@ namespace LorroRel {
       }
     } // close exchange
 
-    static string filename = @"C:\ZALRIDOR\RevitM\xchangeM.txt";
+    // The export file and the partner named in the message; JALREZO_SyncPath sets its own.
+    protected string filename = @"C:\ZALRIDOR\RevitM\xchangeM.txt";
+    protected string partner = "ZALRIDOR";
 
     /// <summary>
     /// Walks the connected chain depth-first from e, reaching it through in_conn, and writes FI and

@@ -9,9 +9,9 @@ using Xunit;
 namespace LorroRel.Tests
 {
     /// <summary>Runs as a user makes them: a START of a series family, and a run laid from it by the add-in's line.</summary>
-    public class RunTests : AddinTest
+    public abstract class LineTest : AddinTest
     {
-        public RunTests()
+        protected LineTest()
         {
             Start();
             JALREZO_Util.JALREZO_Initialize(app, doc);
@@ -52,7 +52,10 @@ namespace LorroRel.Tests
             Lay(start, new XYZ(0, 0, 3), new XYZ(4, 0, 3));
             return start;
         }
+    }
 
+    public class RunTests : LineTest
+    {
         [Fact]
         public void AdjustLineFormatLaysTheRunAgainInItsSeries()
         {

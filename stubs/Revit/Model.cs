@@ -365,6 +365,7 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector WhereElementIsNotElementType() => WherePasses(new NotTypeFilter());
         public FilteredElementCollector WherePasses(ElementFilter f) { filters.Add(f); return this; }
         public IList<Element> ToElements() => this.ToList();
+        public ElementId FirstElementId() => this.FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
         public IEnumerator<Element> GetEnumerator() =>
             doc.elements.Values.ToList().Where(e => filters.All(f => f.PassesFilter(e))).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
