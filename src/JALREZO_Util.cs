@@ -742,6 +742,41 @@ namespace LorroRel
       return ctypeid;
     }
 
+    // JALREZO_PlaceStart
+    // Places a START component of the selected series through place, in one transaction: its
+    // terminal family is loaded from the routing folder the first time, and found by name after.
+    public static FamilyInstance JALREZO_PlaceStart(Document doc, Func<FamilySymbol, FamilyInstance> place)
+    {
+      string fname = App.Globals.series.GetRFA(App.Globals.series.SelectedSeries.tag);
+      Transaction t = new Transaction(doc, "place START");
+      t.Start();
+
+      Family family = null;
+      doc.LoadFamily("c:\\JALREZO_Zucchini\\REVITM\\families\\routing\\" + fname + ".rfa", out family);
+      if (family == null)
+      {
+        family = Enumerable.FirstOrDefault(Enumerable.Cast<Family>(new FilteredElementCollector(doc).OfClass(typeof(Family))), f => f.Name == fname);
+      }
+      if (family == null)
+      {
+        t.RollBack();
+        ShowError("E20", "");
+        return null;
+      }
+
+      FamilySymbol fs = null;
+      foreach (ElementId typeId in family.GetFamilySymbolIds())
+      {
+        fs = doc.GetElement(typeId) as FamilySymbol;
+        fs.Activate();
+      }
+      FamilyInstance fi = place(fs);
+      fi.LookupParameter("Series").Set(App.Globals.series.SelectedSeries.tag);
+      fi.LookupParameter("JALREZO_LABEL").Set("JALREZO_LINE_L1");
+      t.Commit();
+      return fi;
+    }
+
     // 15/01/2021 SetCurveColor
     public static void SetCurveColor(ModelCurve curve, View view, Autodesk.Revit.DB.Color color)
     {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -74,6 +75,20 @@ namespace LorroRel.Tests
         {
             foreach (var a in answers) Autodesk.Revit.UI.Selection.Selection.Answers.Enqueue(a);
             return Host.Program.Run(app, typeof(T));
+        }
+
+        /// <summary>Answers the next dialog of type F as a user would, once it is open.</summary>
+        protected static void OnDialog<F>(Action<F> answer) where F : System.Windows.Forms.Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var form = System.Windows.Forms.Application.OpenForms.OfType<F>().FirstOrDefault();
+                if (form == null) return;
+                timer.Stop();
+                answer(form);
+            };
+            timer.Start();
         }
 
         protected T Add<T>(Func<T> make) where T : Element

@@ -50,7 +50,8 @@ namespace Autodesk.Revit.DB
         internal void Warn(string text) => warnings.Add(new FailureMessageAccessor { text = text });
 
         public Element GetElement(ElementId id) => id != null && elements.TryGetValue(id.IntegerValue, out var e) ? e : null;
-        public Element GetElement(Reference r) => GetElement(r.ElementId);
+        /// <summary>A picked face with no element of the model behind it gives a bare element that holds it.</summary>
+        public Element GetElement(Reference r) => r.face != null && GetElement(r.ElementId) == null ? new Element() : GetElement(r.ElementId);
 
         /// <summary>Deletes the element and what depends on it (a family's types, a type's instances),
         /// freeing the connectors that were joined to it.</summary>
@@ -136,7 +137,7 @@ namespace Autodesk.Revit.Creation
         /// <summary>Face-based placement: the family's Z axis along the face normal, its X along referenceDirection.</summary>
         public FamilyInstance NewFamilyInstance(Reference reference, XYZ location, XYZ referenceDirection, FamilySymbol symbol)
         {
-            XYZ z = reference.FaceNormal.Normalize();
+            XYZ z = reference.face.FaceNormal.Normalize();
             XYZ x = referenceDirection.Subtract(z.Multiply(referenceDirection.DotProduct(z))).Normalize();
             return Place(symbol, new Transform { Origin = location, BasisX = x, BasisY = z.CrossProduct(x), BasisZ = z });
         }

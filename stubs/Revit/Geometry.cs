@@ -80,6 +80,15 @@ namespace Autodesk.Revit.DB
 
     public abstract class GeometryObject { }
 
+    public abstract class Face : GeometryObject { }
+
+    /// <summary>A picked plane face: its point and normal.</summary>
+    public class PlanarFace : Face
+    {
+        public XYZ Origin { get; internal set; }
+        public XYZ FaceNormal { get; internal set; }
+    }
+
     public abstract class Curve : GeometryObject
     {
         public abstract XYZ GetEndPoint(int index);

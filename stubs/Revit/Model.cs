@@ -167,6 +167,7 @@ namespace Autodesk.Revit.DB
         internal virtual void ApplyTransform(Transform t) { }
         internal virtual IEnumerable<Connector> AllConnectors() => Enumerable.Empty<Connector>();
         internal virtual bool DependsOn(Element e) => false;
+        public GeometryObject GetGeometryObjectFromReference(Reference r) => r.face;
     }
 
     public class ElementType : Element
@@ -193,8 +194,7 @@ namespace Autodesk.Revit.DB
     {
         public ElementId ElementId { get; }
         public XYZ GlobalPoint { get; }
-        /// <summary>For a picked face, the face's normal at the picked point (the stand-in's own member).</summary>
-        public XYZ FaceNormal { get; internal set; }
+        internal PlanarFace face;
         public Reference(Element e) { ElementId = e.Id; }
         internal Reference(ElementId id, XYZ point) { ElementId = id; GlobalPoint = point; }
     }

@@ -237,7 +237,8 @@ namespace Autodesk.Revit.UI.Selection
             if (objectType == ObjectType.Face)
             {
                 var v = Answer(statusPrompt, 6);
-                return new Reference(ElementId.InvalidElementId, new XYZ(v[0], v[1], v[2])) { FaceNormal = new XYZ(v[3], v[4], v[5]) };
+                var p = new XYZ(v[0], v[1], v[2]);
+                return new Reference(ElementId.InvalidElementId, p) { face = new PlanarFace { Origin = p, FaceNormal = new XYZ(v[3], v[4], v[5]) } };
             }
             var e = doc.GetElement(new ElementId((int)Answer(statusPrompt, 1)[0]));
             if (e == null) throw new Autodesk.Revit.Exceptions.OperationCanceledException();
