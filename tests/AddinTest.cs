@@ -77,16 +77,19 @@ namespace LorroRel.Tests
             return Host.Program.Run(app, typeof(T));
         }
 
-        /// <summary>Answers the next dialog of type F as a user would, once it is open.</summary>
-        protected static void OnDialog<F>(Action<F> answer) where F : System.Windows.Forms.Form
+        /// <summary>Answers the next dialogs of type F in turn, as a user would, each once it is open.</summary>
+        protected static void OnDialog<F>(params Action<F>[] answers) where F : System.Windows.Forms.Form
         {
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            var queue = new Queue<Action<F>>(answers);
+            F last = null;
             timer.Tick += (s, e) =>
             {
                 var form = System.Windows.Forms.Application.OpenForms.OfType<F>().FirstOrDefault();
-                if (form == null) return;
-                timer.Stop();
-                answer(form);
+                if (form == null || form == last) return;
+                last = form;
+                queue.Dequeue()(form);
+                if (queue.Count == 0) timer.Stop();
             };
             timer.Start();
         }
