@@ -27,7 +27,7 @@ namespace LorroRel.Tests
             Assert.Equal(new[] { "SERIES=XCP-HP 2500A AL", "START;0;0;0;0;1;0", "CT;0;0;914;0;0;0", "FI;0;0;1829;0;0;0", "FI;1219;0;1829;0;0;0" },
                          File.ReadAllLines("C:\\JALREZO_Brightline\\RevitM\\xchangeM.txt"));
             Assert.Contains("Points exported to JALREZO: 4", output.ToString());
-            Assert.False(File.Exists("C:\\ZALRIDOR\\RevitM\\xchangeM.txt"));
+            Assert.ThrowsAny<IOException>(() => File.ReadAllText("C:\\ZALRIDOR\\RevitM\\xchangeM.txt"));
         }
 
         [Fact]

@@ -37,7 +37,9 @@ namespace LorroRel.Tests
         [Fact]
         public void MissingTerminalFamilyShowsE20()
         {
+            // The file is gone in each form the C: drive stand-in lays it out in.
             File.Delete("c:\\JALREZO_Zucchini\\REVITM\\families\\routing\\JALREZO_TERMINAL_XCP-HP.rfa");
+            File.Delete("c:/JALREZO_Zucchini/REVITM/families/routing/JALREZO_TERMINAL_XCP-HP.rfa");
             Assert.Equal(Result.Succeeded, Run<JALREZO_PreciseStart>("0 0 0"));
             Assert.Contains("Error E20: ", output.ToString());
             Assert.Empty(All<FamilyInstance>());

@@ -80,7 +80,7 @@ namespace Autodesk.Revit.DB
             Modify();
             family = null;
             string name = FamilyFile.NameOf(filename);
-            if (!File.Exists(filename) || elements.Values.OfType<Family>().Any(f => f.Name == name)) return false;
+            if (!FamilyFile.Exists(filename) || elements.Values.OfType<Family>().Any(f => f.Name == name)) return false;
             var file = FamilyFile.Read(filename);
             family = AddElement(new Family { name = name, file = file });
             var symbol = AddElement(new FamilySymbol { name = name, Family = family, Category = new Category(file.category) });
@@ -105,7 +105,7 @@ namespace Autodesk.Revit.DB
         public bool Import(string file, DWGImportOptions options, View pDBView, out ElementId elementId)
         {
             Modify();
-            if (!File.Exists(file)) throw new Autodesk.Revit.Exceptions.ArgumentException("The file " + file + " does not exist.");
+            if (!FamilyFile.Exists(file)) throw new Autodesk.Revit.Exceptions.ArgumentException("The file " + file + " does not exist.");
             imports.Add(file);
             elementId = AddElement(new ImportInstance { name = FamilyFile.NameOf(file) }).Id;
             return true;
@@ -224,7 +224,7 @@ namespace Autodesk.Revit.ApplicationServices
         /// <summary>A family document from a template of the stand-in's family format, with a floor plan.</summary>
         public Document NewFamilyDocument(string templateFileName)
         {
-            if (!System.IO.File.Exists(templateFileName)) throw new Autodesk.Revit.Exceptions.ArgumentException("The template " + templateFileName + " does not exist.");
+            if (!FamilyFile.Exists(templateFileName)) throw new Autodesk.Revit.Exceptions.ArgumentException("The template " + templateFileName + " does not exist.");
             var file = FamilyFile.Read(templateFileName);
             var d = new Document(this, FamilyFile.NameOf(templateFileName)) { IsFamilyDocument = true };
             d.FamilyManager = new FamilyManager(d, file);
@@ -237,7 +237,7 @@ namespace Autodesk.Revit.ApplicationServices
         }
 
         public DefinitionFile OpenSharedParameterFile() =>
-            string.IsNullOrEmpty(SharedParametersFilename) || !System.IO.File.Exists(SharedParametersFilename) ? null : new DefinitionFile(SharedParametersFilename);
+            string.IsNullOrEmpty(SharedParametersFilename) || !FamilyFile.Exists(SharedParametersFilename) ? null : new DefinitionFile(SharedParametersFilename);
     }
 
     public enum LanguageType { English_USA }

@@ -30,6 +30,14 @@ namespace Autodesk.Revit.DB
             return dot > 0 ? n.Substring(0, dot) : n;
         }
 
+        /// <summary>Whether the file opens: File.Exists takes a Windows path as one name even where MONO_IOMAP
+        /// maps it for opening.</summary>
+        internal static bool Exists(string path)
+        {
+            try { File.OpenRead(path).Dispose(); return true; }
+            catch (IOException) { return false; }
+        }
+
         internal static object ParseValue(string v)
         {
             if (v.Length >= 2 && v.StartsWith("\"") && v.EndsWith("\"")) return v.Substring(1, v.Length - 2);
