@@ -46,7 +46,8 @@ namespace LorroRel.Tests
         {
             Console.SetOut(stdout);
             Environment.CurrentDirectory = cwd;
-            Directory.Delete(work, true);
+            // Directory.Delete would map the backslash names inside under MONO_IOMAP.
+            System.Diagnostics.Process.Start("rm", "-rf \"" + work + "\"").WaitForExit();
         }
 
         /// <summary>Calls one of App's own start methods.</summary>
