@@ -24,21 +24,14 @@ namespace LorroRel.Tests
         /// and clicks the button that press picks.</summary>
         Result Drive(Type command, string file, Func<frm_Trafo, Button> press)
         {
-            using (var timer = new Timer { Interval = 50 })
+            OnDialog<frm_Trafo>(form =>
             {
-                timer.Tick += (s, e) =>
-                {
-                    var form = Application.OpenForms.OfType<frm_Trafo>().FirstOrDefault();
-                    if (form == null) return;
-                    timer.Stop();
-                    title = form.Text;
-                    listed = form.lstFamilies.Items.Cast<string>().ToArray();
-                    form.lstFamilies.SelectedItem = file;
-                    press(form).PerformClick();
-                };
-                timer.Start();
-                return Host.Program.Run(app, command);
-            }
+                title = form.Text;
+                listed = form.lstFamilies.Items.Cast<string>().ToArray();
+                form.lstFamilies.SelectedItem = file;
+                press(form).PerformClick();
+            });
+            return Host.Program.Run(app, command);
         }
 
         FamilyInstance[] Placed() => new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().ToArray();

@@ -13,26 +13,29 @@ namespace Host
         /// <summary>Lays the data tree (folders spelled as the code spells its paths, e.g. C:/ZALRIDOR/REVIT)
         /// into the working folder, and works there, in each form the code reaches a file by: the folder tree
         /// itself, each file under its whole Windows path, and again inside a folder named by its Windows
-        /// folder path. Relative names keep their backslashes in File.Move and Directory.CreateDirectory,
-        /// with or without MONO_IOMAP.</summary>
+        /// folder path. Relative names without a slash keep their backslashes in File.Move, Directory.Move and
+        /// File.Delete, with or without MONO_IOMAP; so the files are made under plain names and moved.</summary>
         public static void Lay(string dataTree, string workFolder)
         {
             dataTree = Path.GetFullPath(dataTree).TrimEnd('/');
             Environment.CurrentDirectory = workFolder;
-            foreach (var file in Directory.GetFiles(dataTree, "*", SearchOption.AllDirectories))
+            foreach (var files in Directory.GetFiles(dataTree, "*", SearchOption.AllDirectories).GroupBy(Path.GetDirectoryName))
             {
-                var parts = file.Substring(dataTree.Length + 1).Split('/');
-                string tree = string.Join("/", parts);
-                Directory.CreateDirectory(Path.GetDirectoryName(tree));
-                File.Copy(file, tree, true);
-                string folder = string.Join("\\", parts.Take(parts.Length - 1)) + "\\";
-                Directory.CreateDirectory(folder);
-                foreach (var name in new[] { Path.Combine(folder, parts.Last()), string.Join("\\", parts) })
+                string tree = files.Key.Substring(dataTree.Length + 1);
+                string folder = tree.Replace('/', '\\') + "\\";
+                Directory.CreateDirectory(tree);
+                Directory.CreateDirectory("lay.tmp");
+                foreach (var file in files)
                 {
-                    File.Copy(file, tree + ".copy", true);
-                    File.Delete(name);
-                    File.Move(tree + ".copy", name);
+                    string name = Path.GetFileName(file);
+                    File.Copy(file, tree + "/" + name, true);
+                    File.Copy(file, "lay.tmp/" + name, true);
+                    File.Copy(file, "lay.file", true);
+                    File.Delete(folder + name);
+                    File.Move("lay.file", folder + name);
                 }
+                if (Directory.Exists(folder)) Directory.Delete("lay.tmp", true);
+                else Directory.Move("lay.tmp", folder);
             }
         }
     }
