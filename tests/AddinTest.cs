@@ -34,6 +34,8 @@ namespace LorroRel.Tests
             doc = app.NewProjectDocument("Test");
             app.ActiveDocument = doc;
             Autodesk.Revit.UI.Selection.Selection.Answers.Clear();
+            // The start reads the saved language: every test starts in the table's first one.
+            ForgetLanguage();
             Autodesk.Windows.ComponentManager.Ribbon.Tabs.Clear();
             App.Globals.lang = new JALREZO_Lang();
             App.Globals.series = new JALREZO_Series();
@@ -49,6 +51,8 @@ namespace LorroRel.Tests
             // Directory.Delete would map the backslash names inside under MONO_IOMAP.
             System.Diagnostics.Process.Start("rm", "-rf \"" + work + "\"").WaitForExit();
         }
+
+        protected static void ForgetLanguage() => Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree("SOFTWARE\\LorroRel", false);
 
         /// <summary>Calls one of App's own start methods.</summary>
         protected static void CallApp(string method, params object[] args) =>

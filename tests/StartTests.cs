@@ -1,18 +1,14 @@
 using System.Linq;
 using Autodesk.Revit.UI;
-using Microsoft.Win32;
 using Xunit;
 
 namespace LorroRel.Tests
 {
     public class StartTests : AddinTest
     {
-        static void ForgetLanguage() => Registry.CurrentUser.DeleteSubKeyTree("SOFTWARE\\LorroRel", false);
-
         [Fact]
         public void StartLoadsTablesAndRelabelsTheRibbonInTheChosenLanguage()
         {
-            ForgetLanguage();
             var items = Start();
             Assert.Equal(1, App.Globals.nLanguage);
             Assert.Equal("XCP-HP 2500A AL", App.Globals.series.SelectedSeries.tag);
@@ -36,7 +32,6 @@ namespace LorroRel.Tests
         [Fact]
         public void LanguageSwitchRelabelsAndIsKeptForTheNextStart()
         {
-            ForgetLanguage();
             Start();
             var uca = new UIControlledApplication(app);
             var combo = (ComboBox)uca.CreateRibbonPanel("Calberix Busbars", "Calberix Busbars").AddStackedItems(
