@@ -66,12 +66,12 @@ namespace LorroRel
             FamilySymbol revitType = null;
             Transaction tr = new Transaction(doc);
 
-            // Row 1 holds the headers, so data starts at row 2. Column 1 must have at least three
+            // Row 1 holds the headers, so data starts at row 2. Column 1 must have at least seven
             // characters for the prefix checks.
             for (int xRow = 2; xRow <= range.Rows.Count; xRow++)
             {
                 modulCode = (string)(range.Cells[xRow,1] as Excel.Range).Value;
-                if (modulCode.Substring(0,3) == "JALREZO")
+                if (modulCode.Substring(0,7) == "JALREZO")
                 {
                     categories[1] = "Reference";
                     // Text values are wrapped in double quotes and numeric values are left bare,

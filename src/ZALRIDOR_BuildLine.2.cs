@@ -64,9 +64,9 @@ namespace LorroRel
             for (int i = 2; i <= rng.Rows.Count; i++)
             {
                 FamilyName = (string)rng.Cells[i, 1].Value;
-                // The first three characters of column 1 choose the setup, so every family name
-                // must be at least three characters long.
-                if (FamilyName.Substring(0, 3) == "JALREZO")
+                // The first seven characters of column 1 choose the setup, so every family name
+                // must be at least seven characters long.
+                if (FamilyName.Substring(0, 7) == "JALREZO")
                 {
                     Wartgname[1] = "Reference";
                     // Text parameters are wrapped in double quotes, while numeric ones (A, B, C,

@@ -85,7 +85,8 @@ namespace Microsoft.Office.Interop.Excel
         readonly IXLWorksheet sheet;
         readonly int row, column, rows, columns;
         internal CellRange(IXLWorksheet s, int r, int c, int nr, int nc) { sheet = s; row = r; column = c; rows = nr; columns = nc; }
-        public Range Rows => this;
+        /// <summary>Its rows: Count gives the number of rows.</summary>
+        public Range Rows => new CellRange(sheet, row, column, rows, 1);
         public Range Cells => this;
         public int Count => rows * columns;
         public dynamic this[object RowIndex, object ColumnIndex]
