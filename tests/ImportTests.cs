@@ -55,7 +55,7 @@ namespace LorroRel.Tests
             WriteXchange(xchange);
             Assert.Equal(Result.Succeeded, Run<T>());
 
-            Assert.True(File.Exists(folder + "families\\BB_2500.rfa"));
+            Assert.Contains("parameter;Weight;17", File.ReadAllLines(folder + "families\\BB_2500.rfa"));
             var placed = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().ToArray();
             var bars = placed.Where(f => f.Name == "BB_2500").ToArray();
             Assert.Equal(2, bars.Length);
