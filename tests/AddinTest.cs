@@ -7,7 +7,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: CollectionBehavior(CollectionBehavior.CollectionPerAssembly, DisableTestParallelization = true)]
 
 namespace LorroRel.Tests
 {
@@ -15,7 +15,6 @@ namespace LorroRel.Tests
     /// Each test runs in a fresh temporary copy of the data tree, laid out as the host lays out its C: drive,
     /// on a new project of the Revit stand-in, with the add-in's static state new and standard output caught.
     /// </summary>
-    [Collection("LorroRel")]
     public abstract class AddinTest : IDisposable
     {
         protected readonly Autodesk.Revit.ApplicationServices.Application app = new Autodesk.Revit.ApplicationServices.Application();
