@@ -15,7 +15,6 @@ namespace Autodesk.Revit.DB
         internal Transaction open;
         int nextId = 1;
         public string Title { get; internal set; }
-        public string PathName { get; internal set; } = "";
         public bool IsFamilyDocument { get; internal set; }
         public Autodesk.Revit.ApplicationServices.Application Application { get; internal set; }
         public Settings Settings { get; } = new Settings();
@@ -94,12 +93,10 @@ namespace Autodesk.Revit.DB
             var f = new FamilyFile { category = FamilyManager.category, connectors = FamilyManager.connectors, imports = imports.ToList() };
             foreach (var p in FamilyManager.Parameters) f.parameters.Add(new KeyValuePair<string, object>(p.Definition.Name, p.value));
             f.Write(filepath);
-            PathName = filepath;
             return true;
         }
 
         public bool Close() { Application?.documents.Remove(this); return true; }
-        public bool Close(bool saveModified) => Close();
 
         /// <summary>Records the import of a DWG file into the view (the drawing itself isn't read).</summary>
         public bool Import(string file, DWGImportOptions options, View pDBView, out ElementId elementId)
@@ -170,10 +167,10 @@ namespace Autodesk.Revit.Creation
             double t = n.IsZeroLength() ? 0 : o2.Subtract(o1).CrossProduct(d2).DotProduct(n) / n.DotProduct(n);
             var fi = Place(symbol, Transform.CreateTranslation(o1.Add(d1.Multiply(t))));
             fi.connectors.Clear();
+            var inv = fi.placement.Inverse;
             foreach (var c in new[] { connector1, connector2 })
             {
                 var ct = c.CoordinateSystem;
-                var inv = fi.placement.Inverse;
                 var fc = new Connector(fi, fi.connectors.Count, inv.OfPoint(ct.Origin), inv.OfVector(ct.BasisZ.Negate()), inv.OfVector(ct.BasisY));
                 fi.connectors.Add(fc);
                 c.DisconnectAll();
@@ -200,7 +197,6 @@ namespace Autodesk.Revit.ApplicationServices
         internal readonly List<Document> documents = new List<Document>();
         public Autodesk.Revit.Creation.Application Create { get; } = new Autodesk.Revit.Creation.Application();
         public string SharedParametersFilename { get; set; } = "";
-        public string VersionNumber => "2021";
         /// <summary>The project the host has open; UIApplication's ActiveUIDocument shows it.</summary>
         public Document ActiveDocument { get; set; }
 
@@ -239,6 +235,4 @@ namespace Autodesk.Revit.ApplicationServices
         public DefinitionFile OpenSharedParameterFile() =>
             string.IsNullOrEmpty(SharedParametersFilename) || !FamilyFile.Exists(SharedParametersFilename) ? null : new DefinitionFile(SharedParametersFilename);
     }
-
-    public enum LanguageType { English_USA }
 }

@@ -129,7 +129,6 @@ namespace Autodesk.Revit.DB
         readonly Element owner;
         internal ConnectorManager(Element o) { owner = o; }
         public ConnectorSet Connectors => new ConnectorSet(owner.AllConnectors());
-        public Element Owner => owner;
     }
 
     public class ConnectorSet : IEnumerable
@@ -137,7 +136,6 @@ namespace Autodesk.Revit.DB
         readonly List<Connector> items;
         internal ConnectorSet(IEnumerable<Connector> c) { items = c.ToList(); }
         public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -181,20 +179,12 @@ namespace Autodesk.Revit.DB
 
         public bool IsConnected => refs.Count > 0;
         public ConnectorSet AllRefs => new ConnectorSet(refs);
-        public bool IsConnectedTo(Connector c) => refs.Contains(c);
 
         public void ConnectTo(Connector other)
         {
             Owner.Document.Modify();
             if (!refs.Contains(other)) refs.Add(other);
             if (!other.refs.Contains(this)) other.refs.Add(this);
-        }
-
-        public void DisconnectFrom(Connector other)
-        {
-            Owner.Document.Modify();
-            refs.Remove(other);
-            other.refs.Remove(this);
         }
 
         internal void DisconnectAll()

@@ -66,20 +66,17 @@ namespace Autodesk.Revit.DB
         internal object value;
         public Definition Definition { get; internal set; }
         public StorageType StorageType { get; internal set; }
-        public bool IsReadOnly => false;
         internal Parameter(Element e, string name, StorageType st, object v = null)
         {
             owner = e; Definition = new InternalDefinition { Name = name }; StorageType = st; value = v;
         }
         public string AsString() => value as string;
         public double AsDouble() => value is double d ? d : 0.0;
-        public int AsInteger() => value is int i ? i : 0;
         public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
         public string AsValueString() => value?.ToString();
         bool Store(object v) { owner?.Document?.Modify(); value = v; return true; }
         public bool Set(string v) => Store(v);
         public bool Set(double v) => Store(v);
-        public bool Set(int v) => Store(v);
         public bool Set(ElementId v) => Store(v);
         public override string ToString() => Definition.Name + "=" + (value is double d ? d.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture) : value);
     }
@@ -130,7 +127,6 @@ namespace Autodesk.Revit.DB
         public virtual Location Location => null;
         public virtual ElementId LevelId => ElementId.InvalidElementId;
         public virtual ElementId GetTypeId() => ElementId.InvalidElementId;
-        public bool IsValidObject => Document != null && Document.elements.ContainsKey(Id.IntegerValue);
 
         internal Parameter AddParameter(string n, StorageType st, object v = null)
         {
@@ -185,8 +181,6 @@ namespace Autodesk.Revit.DB
     public class ElementSet : IEnumerable
     {
         readonly List<Element> items = new List<Element>();
-        public void Insert(Element e) => items.Add(e);
-        public int Size => items.Count;
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -227,7 +221,6 @@ namespace Autodesk.Revit.DB
     {
         internal string text;
         public FailureSeverity GetSeverity() => FailureSeverity.Warning;
-        public string GetDescriptionText() => text;
     }
 
     public class FailuresAccessor
@@ -241,9 +234,9 @@ namespace Autodesk.Revit.DB
     public class FailureHandlingOptions
     {
         internal IFailuresPreprocessor preprocessor;
-        internal bool clearAfterRollback;
         public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor p) { preprocessor = p; return this; }
-        public FailureHandlingOptions SetClearAfterRollback(bool b) { clearAfterRollback = b; return this; }
+        /// <summary>RollBack always clears the transaction's warnings.</summary>
+        public FailureHandlingOptions SetClearAfterRollback(bool b) => this;
     }
 
     public class Transaction : IDisposable
@@ -255,7 +248,6 @@ namespace Autodesk.Revit.DB
         Dictionary<int, Element> removed;
         public Transaction(Document document) { doc = document; }
         public Transaction(Document document, string name) : this(document) { this.name = name; }
-        public string GetName() => name;
         public TransactionStatus Start(string transactionName) { name = transactionName; return Start(); }
         public TransactionStatus Start()
         {
@@ -288,7 +280,6 @@ namespace Autodesk.Revit.DB
             doc.open = null;
             return TransactionStatus.RolledBack;
         }
-        public bool HasStarted() => doc.open == this;
         public FailureHandlingOptions GetFailureHandlingOptions() => options;
         public void SetFailureHandlingOptions(FailureHandlingOptions o) { options = o; }
         void Check() { if (doc.open != this) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has not been started."); }
@@ -339,7 +330,6 @@ namespace Autodesk.Revit.DB
             string s = pe == null ? null : e.LookupParameter(pe.Name)?.AsString();
             return s != null && s.StartsWith(value, caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
         }
-        public string RuleString => value;
     }
 
     public static class ParameterFilterRuleFactory

@@ -53,8 +53,7 @@ namespace Autodesk.Revit.UI
     public class RevitCommandId
     {
         public string Name { get; }
-        public int Id { get; }
-        RevitCommandId(PostableCommand c) { Name = c.ToString(); Id = (int)c; }
+        RevitCommandId(PostableCommand c) { Name = c.ToString(); }
         public static RevitCommandId LookupPostableCommandId(PostableCommand command) => new RevitCommandId(command);
     }
 
@@ -106,14 +105,13 @@ namespace Autodesk.Revit.UI
         readonly Autodesk.Windows.RibbonPanel panel;
         internal RibbonPanel(string tabName, Autodesk.Windows.RibbonPanel p) { tab = tabName; panel = p; }
         public string Name => panel.Source.Name;
-        public string Title { get => panel.Source.Title; set => panel.Source.Title = value; }
 
         public RibbonItem AddItem(RibbonItemData data)
         {
             var w = new Autodesk.Windows.RibbonButton { Id = "CustomCtrl_%CustomCtrl_%" + tab + "%" + Name + "%" + data.Name, Text = data.Text };
             panel.Source.Items.Add(w);
             RibbonItem item;
-            if (data is PushButtonData pd) item = new PushButton(w, pd);
+            if (data is PushButtonData) item = new PushButton(w);
             else item = new ComboBox(w);
             item.Name = data.Name;
             return item;
@@ -132,12 +130,7 @@ namespace Autodesk.Revit.UI
 
     public class PushButtonData : RibbonItemData
     {
-        public string AssemblyName { get; }
-        public string ClassName { get; }
-        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
-        {
-            AssemblyName = assemblyName; ClassName = className;
-        }
+        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { }
     }
 
     public class ComboBoxData : RibbonItemData { public ComboBoxData(string name) : base(name, name) { } }
@@ -151,15 +144,12 @@ namespace Autodesk.Revit.UI
         public string Name { get; internal set; }
         public string ItemText { get => item.Text; set => item.Text = value; }
         public bool Enabled { get => item.IsEnabled; set => item.IsEnabled = value; }
-        public bool Visible { get => item.IsVisible; set => item.IsVisible = value; }
     }
 
     public class PushButton : RibbonItem
     {
-        internal PushButton(Autodesk.Windows.RibbonItem w, PushButtonData d) : base(w) { ClassName = d.ClassName; }
-        public string ClassName { get; }
+        internal PushButton(Autodesk.Windows.RibbonItem w) : base(w) { }
         public object LargeImage { get; set; }
-        public object Image { get; set; }
     }
 
     public class ComboBoxMember
@@ -182,7 +172,6 @@ namespace Autodesk.Revit.UI
             if (current == null) current = m;
             return m;
         }
-        public IList<ComboBoxMember> GetItems() => members.ToList();
         /// <summary>Choosing a member raises CurrentChanged, as a user's choice does.</summary>
         public ComboBoxMember Current
         {
@@ -296,7 +285,6 @@ namespace Autodesk.Windows
         public bool ShowText { get; set; } = true;
         public bool ShowImage { get; set; } = true;
         public bool IsEnabled { get; set; } = true;
-        public bool IsVisible { get; set; } = true;
         public double MinWidth { get; set; }
     }
 

@@ -103,11 +103,7 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>A project parameter; its binding decides which categories have it.</summary>
-    public class ParameterElement : Element
-    {
-        public Definition GetDefinition() => definition;
-        internal Definition definition;
-    }
+    public class ParameterElement : Element { }
 
     // ------------------------------------------------------------------ global parameters
 
@@ -150,8 +146,6 @@ namespace Autodesk.Revit.DB
         public static ElementId FindByName(Document document, string name) =>
             document.elements.Values.OfType<GlobalParameter>().FirstOrDefault(g => g.Name == name)?.Id ?? ElementId.InvalidElementId;
         public static bool IsUniqueName(Document document, string name) => FindByName(document, name).IntegerValue == -1;
-        public static ISet<ElementId> GetAllGlobalParameters(Document document) =>
-            new SortedSet<ElementId>(document.elements.Values.OfType<GlobalParameter>().Select(g => g.Id));
     }
 
     // ------------------------------------------------------------------ shared parameter file and bindings
@@ -175,7 +169,6 @@ namespace Autodesk.Revit.DB
     {
         internal readonly string path;
         internal DefinitionFile(string p) { path = p; }
-        public string Filename => path;
         public DefinitionGroups Groups => new DefinitionGroups(this);
     }
 
@@ -193,9 +186,8 @@ namespace Autodesk.Revit.DB
 
     public class DefinitionGroup
     {
-        public string Name { get; }
         public Definitions Definitions { get; }
-        internal DefinitionGroup(DefinitionFile f, string name) { Name = name; Definitions = new Definitions(f, name); }
+        internal DefinitionGroup(DefinitionFile f, string name) { Definitions = new Definitions(f, name); }
     }
 
     public class Definitions
@@ -226,15 +218,13 @@ namespace Autodesk.Revit.DB
         readonly Document doc;
         readonly List<KeyValuePair<Definition, ElementBinding>> map = new List<KeyValuePair<Definition, ElementBinding>>();
         internal BindingMap(Document d) { doc = d; }
-        public int Size => map.Count;
         public bool Contains(Definition d) => map.Any(kv => kv.Key.Name == d.Name);
-        public Binding get_Item(Definition d) => map.FirstOrDefault(kv => kv.Key.Name == d.Name).Value;
         public bool Insert(Definition definition, Binding binding, BuiltInParameterGroup group)
         {
             doc.Modify();
             if (Contains(definition) || !(binding is ElementBinding eb)) return false;
             map.Add(new KeyValuePair<Definition, ElementBinding>(definition, eb));
-            doc.AddElement(new ParameterElement { name = definition.Name, definition = definition });
+            doc.AddElement(new ParameterElement { name = definition.Name });
             return true;
         }
         internal bool IsBoundTo(string name, Category c) =>
