@@ -98,6 +98,17 @@ namespace LorroRel.Tests
             timer.Start();
         }
 
+        /// <summary>The type of a family file, loaded (or found, when it is loaded already) and activated; inside Add.</summary>
+        protected FamilySymbol Symbol(string path)
+        {
+            Family f;
+            if (!doc.LoadFamily(path, out f))
+                f = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Single(x => path.EndsWith("\\" + x.Name + ".rfa"));
+            var s = (FamilySymbol)doc.GetElement(f.GetFamilySymbolIds().First());
+            s.Activate();
+            return s;
+        }
+
         protected T Add<T>(Func<T> make) where T : Element
         {
             var t = new Transaction(doc, "test input");

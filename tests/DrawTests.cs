@@ -54,13 +54,7 @@ namespace LorroRel.Tests
         public void AutoResolveReachesThePickedComponent()
         {
             var start = PlaceStart();
-            var trafo = Add(() =>
-            {
-                doc.LoadFamily("C:\\JALREZO_Supplier\\REVITM\\trafo\\TR_630kVA.rfa", out Family f);
-                var s = (FamilySymbol)doc.GetElement(f.GetFamilySymbolIds().First());
-                s.Activate();
-                return doc.Create.NewFamilyInstance(new XYZ(4, 2, 3), s, StructuralType.NonStructural);
-            });
+            var trafo = Add(() => doc.Create.NewFamilyInstance(new XYZ(4, 2, 3), Symbol("C:\\JALREZO_Supplier\\REVITM\\trafo\\TR_630kVA.rfa"), StructuralType.NonStructural));
             Assert.Equal(Result.Succeeded, Run<JALREZO_AutoPath>(start.Id.ToString(), trafo.Id.ToString()));
             AssertRun(start, 2, new XYZ(4, 2, 3));
         }

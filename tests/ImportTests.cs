@@ -96,13 +96,7 @@ namespace LorroRel.Tests
         void RotateInstanceTurnsByItsCases(Rotate rotate)
         {
             var p = new XYZ(1, 2, 3);
-            var symbol = Add(() =>
-            {
-                doc.LoadFamily("C:\\ZALRIDOR\\REVIT\\templates\\Z_GEN_acc.rfa", out Family f);
-                var s = (FamilySymbol)doc.GetElement(f.GetFamilySymbolIds().Single());
-                s.Activate();
-                return s;
-            });
+            var symbol = Add(() => Symbol("C:\\ZALRIDOR\\REVIT\\templates\\Z_GEN_acc.rfa"));
             var cases = new[]
             {
                 (x: 90, y: 0, z: 0, hand: new XYZ(1, 0, 0), facing: new XYZ(0, 0, -1)),   // about X

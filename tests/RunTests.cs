@@ -19,12 +19,7 @@ namespace LorroRel.Tests
 
         protected FamilyInstance PlaceStart(string family = "JALREZO_TERMINAL_XCP-HP", string tag = "XCP-HP 2500A AL") => Add(() =>
         {
-            Family f;
-            if (!doc.LoadFamily("c:\\JALREZO_Zucchini\\REVITM\\families\\routing\\" + family + ".rfa", out f))
-                f = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>().Single(x => x.Name == family);
-            var s = (FamilySymbol)doc.GetElement(f.GetFamilySymbolIds().First());
-            s.Activate();
-            var fi = doc.Create.NewFamilyInstance(XYZ.Zero, s, StructuralType.NonStructural);
+            var fi = doc.Create.NewFamilyInstance(XYZ.Zero, Symbol("c:\\JALREZO_Zucchini\\REVITM\\families\\routing\\" + family + ".rfa"), StructuralType.NonStructural);
             fi.LookupParameter("Series").Set(tag);
             return fi;
         });
