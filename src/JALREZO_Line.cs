@@ -287,18 +287,18 @@ namespace LorroRel
                                 if (pp5n.IsAlmostEqualTo(pp, 0.001)) nMode = 3;
 
                                 // For a turn, the old connector is pulled back half the tray size
-                                // and the new tray starts half a size sideways, leaving room for
-                                // the elbow.
+                                // and the new tray starts half a size sideways, towards the next
+                                // point, leaving room for the elbow.
                                 if(nMode == 3)
                                 {
                                     width2 = width;
-                                    topTerminalPosition = pp1.Add(xx1.Multiply(width2 / 2));
+                                    topTerminalPosition = pp1.Add(xx1.Multiply((pp5n.IsAlmostEqualTo(pp, 0.001) ? -width2 : width2) / 2));
                                     con.Origin = con.Origin.Add(zz1.Multiply(-width2 / 2));
                                 }
                                 if (nMode == 2)
                                 {
                                     width2 = height;
-                                    topTerminalPosition = pp1.Add(yy1.Multiply(width2 / 2));
+                                    topTerminalPosition = pp1.Add(yy1.Multiply((pp4n.IsAlmostEqualTo(pp, 0.001) ? -width2 : width2) / 2));
                                     con.Origin = con.Origin.Add(zz1.Multiply(-width2 / 2));
                                 }
 

@@ -109,17 +109,26 @@ namespace LorroRel.Tests
         [Fact]
         public void TurnsAlongTheConnectorAxesOffsetTheNewTrayTowardsTheTurn()
         {
-            var start = PlaceStart();
-            Lay(start, new XYZ(0, 0, 3), new XYZ(0, 5, 3));
-            var trays = All<CableTray>();
-            var first = (Line)((LocationCurve)trays[0].Location).Curve;
-            var second = (Line)((LocationCurve)trays[1].Location).Curve;
-            // Along BasisY the new tray starts half the START's H (0.4 ft) sideways; the old end is pulled back as much.
-            Assert.True(first.GetEndPoint(1).IsAlmostEqualTo(new XYZ(0, 0, 2.8), 1e-9));
-            Assert.True(second.GetEndPoint(0).IsAlmostEqualTo(new XYZ(0, 0.2, 3), 1e-9));
-            var elbow = Fittings().Single();
+            // Along BasisY the new tray starts half the START's H (0.4 ft) sideways, along BasisX half its L (0.6 ft),
+            // on the side of the next point; the old end is pulled back as much.
+            Turn(new XYZ(0, 5, 3), new XYZ(0, 0, 2.8), new XYZ(0, 0.2, 3));
+            Turn(new XYZ(0, -5, 3), new XYZ(0, 0, 2.8), new XYZ(0, -0.2, 3));
+            Turn(new XYZ(-4, 0, 3), new XYZ(0, 0, 2.7), new XYZ(-0.3, 0, 3));
+            Assert.Equal(0.4, Fittings()[0].LookupParameter("Width").AsDouble(), 9);
+        }
+
+        void Turn(XYZ to, XYZ pulledBack, XYZ newStart)
+        {
+            int before = All<CableTray>().Length;
+            Lay(PlaceStart(), new XYZ(0, 0, 3), to);
+            var trays = All<CableTray>().Skip(before).ToArray();
+            Assert.True(((Line)((LocationCurve)trays[0].Location).Curve).GetEndPoint(1).IsAlmostEqualTo(pulledBack, 1e-9));
+            Assert.True(((Line)((LocationCurve)trays[1].Location).Curve).GetEndPoint(0).IsAlmostEqualTo(newStart, 1e-9));
+            var elbow = Fittings().Last();
             Assert.True(((LocationPoint)elbow.Location).Point.IsAlmostEqualTo(new XYZ(0, 0, 3), 1e-9));
-            Assert.Equal(0.4, elbow.LookupParameter("Width").AsDouble(), 9);
+            var ends = elbow.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Select(c => c.Origin).ToArray();
+            Assert.Contains(ends, e => e.IsAlmostEqualTo(pulledBack, 1e-9));
+            Assert.Contains(ends, e => e.IsAlmostEqualTo(newStart, 1e-9));
         }
 
         [Fact]
