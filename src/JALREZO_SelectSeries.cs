@@ -22,8 +22,9 @@ namespace LorroRel {
   }
 
   /// <summary>
-  /// Set Format START: the picked START component takes the selected series, so that Adjust Line
-  /// Format lays its run again in that series' tray type and end family.
+  /// Set Format START: the picked START component takes the selected series, and that series'
+  /// terminal family is brought in, so that Adjust Line Format lays its run again in its tray
+  /// type and end family.
   /// </summary>
   [Transaction(TransactionMode.Manual)]
   public class JALREZO_SetFormatPath : IExternalCommand {
@@ -45,6 +46,7 @@ namespace LorroRel {
       Transaction t = new Transaction(doc, "set format START");
       t.Start();
       p.Set(App.Globals.series.SelectedSeries.tag);
+      JALREZO_Util.JALREZO_LoadTerminal(doc);
       t.Commit();
       return Result.Succeeded;
     }

@@ -742,33 +742,43 @@ namespace LorroRel
       return ctypeid;
     }
 
-    // JALREZO_PlaceStart
-    // Places a START component of the selected series through place, in one transaction: its
-    // terminal family is loaded from the routing folder the first time, and found by name after.
-    public static FamilyInstance JALREZO_PlaceStart(Document doc, Func<FamilySymbol, FamilyInstance> place)
+    // JALREZO_LoadTerminal
+    // Brings in the selected series' terminal family: loaded from the routing folder the first
+    // time, found by name after; its types are activated. Null when it can't be had.
+    public static FamilySymbol JALREZO_LoadTerminal(Document doc)
     {
       string fname = App.Globals.series.GetRFA(App.Globals.series.SelectedSeries.tag);
-      Transaction t = new Transaction(doc, "place START");
-      t.Start();
-
       Family family = null;
       doc.LoadFamily("c:\\JALREZO_Zucchini\\REVITM\\families\\routing\\" + fname + ".rfa", out family);
       if (family == null)
       {
         family = Enumerable.FirstOrDefault(Enumerable.Cast<Family>(new FilteredElementCollector(doc).OfClass(typeof(Family))), f => f.Name == fname);
       }
-      if (family == null)
-      {
-        t.RollBack();
-        ShowError("E20", "");
-        return null;
-      }
+      if (family == null) return null;
 
       FamilySymbol fs = null;
       foreach (ElementId typeId in family.GetFamilySymbolIds())
       {
         fs = doc.GetElement(typeId) as FamilySymbol;
         fs.Activate();
+      }
+      return fs;
+    }
+
+    // JALREZO_PlaceStart
+    // Places a START component of the selected series through place, in one transaction, from
+    // its terminal family (JALREZO_LoadTerminal).
+    public static FamilyInstance JALREZO_PlaceStart(Document doc, Func<FamilySymbol, FamilyInstance> place)
+    {
+      Transaction t = new Transaction(doc, "place START");
+      t.Start();
+
+      FamilySymbol fs = JALREZO_LoadTerminal(doc);
+      if (fs == null)
+      {
+        t.RollBack();
+        ShowError("E20", "");
+        return null;
       }
       FamilyInstance fi = place(fs);
       fi.LookupParameter("Series").Set(App.Globals.series.SelectedSeries.tag);

@@ -17,19 +17,25 @@ namespace LorroRel.Tests
                 Assert.Equal(2500, f.lstRatings.SelectedItem);
                 Assert.Equal("XCP-HP AL", f.lstKeys.SelectedItem);
                 Assert.Equal("Rating", f.lblRating.Text);
-                f.lstRatings.SelectedIndex = 1;
-                f.lstKeys.SelectedIndex = 0;
+                f.lstRatings.SelectedItem = 1000;
+                f.lstKeys.SelectedItem = "MR AL";
                 f.btnOK.PerformClick();
             });
             Assert.Equal(Result.Succeeded, Run<JALREZO_SelectSeries>());
-            Assert.Equal("XCP-HP 4000A CU", App.Globals.series.SelectedSeries.tag);
-            Assert.Equal("XCP-HP 4000A CU", App.Globals.TSeries.ItemText);
+            Assert.Equal("MR 1000A AL", App.Globals.series.SelectedSeries.tag);
+            Assert.Equal("MR 1000A AL", App.Globals.TSeries.ItemText);
 
+            // The series' terminal family is not in the project yet: Set Format START brings it in for the END.
             Assert.Equal(Result.Succeeded, Run<JALREZO_SetFormatPath>(start.Id.ToString()));
-            Assert.Equal("XCP-HP 4000A CU", start.LookupParameter("Series").AsString());
+            Assert.Equal("MR 1000A AL", start.LookupParameter("Series").AsString());
+            Assert.Equal("JALREZO_TERMINAL_XCP-HP", start.Symbol.Family.Name);
             Assert.Equal(Result.Succeeded, Run<JALREZO_RotatePath>(start.Id.ToString()));
-            Assert.All(All<CableTray>(), t => Assert.Equal("XCP-HP 4000A CU", t.Name));
-            Assert.Equal("XCP-HP 4000A CU", End(start).LookupParameter("Series").AsString());
+            var trays = All<CableTray>();
+            Assert.All(trays, t => Assert.Equal("MR 1000A AL", t.Name));
+            var end = End(start);
+            Assert.Equal("JALREZO_TERMINAL_MR", end.Symbol.Family.Name);
+            Assert.Equal("MR 1000A AL", end.LookupParameter("Series").AsString());
+            Assert.Equal(trays.Last(), Partners(Only(end.MEPModel.ConnectorManager.Connectors)).Single().Owner);
         }
 
         [Fact]
