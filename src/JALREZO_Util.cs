@@ -564,6 +564,7 @@ namespace LorroRel
         {
           t.Duplicate(name);
           foundtype = true;
+          break;
         }
       }
 
@@ -733,6 +734,7 @@ namespace LorroRel
               t.Duplicate(name);
 
               foundtype = true;
+              break;
             }
           }
         }

@@ -108,7 +108,8 @@ namespace Autodesk.Revit.DB
         {
             Symbol = symbol; placement = t; Category = symbol.Category;
             location = new LocationPoint { owner = this };
-            MEPModel = new MEPModel(this);
+            // Families of building elements (furniture here) have no MEP model.
+            MEPModel = symbol.Family.file.category == (int)BuiltInCategory.OST_Furniture ? null : new MEPModel(this);
             foreach (var kv in symbol.Family.file.parameters) AddParameter(kv.Key, kv.Value is double ? StorageType.Double : StorageType.String, kv.Value);
             foreach (var c in symbol.Family.file.connectors) connectors.Add(new Connector(this, connectors.Count, c[0], c[1], c[2]));
         }
@@ -135,6 +136,7 @@ namespace Autodesk.Revit.DB
     {
         readonly List<Connector> items;
         internal ConnectorSet(IEnumerable<Connector> c) { items = c.ToList(); }
+        public ConnectorSet() : this(new Connector[0]) { }
         public int Size => items.Count;
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }

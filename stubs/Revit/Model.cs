@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum BuiltInCategory { INVALID = -1, OST_Walls = -2000011, OST_CableTrayFitting = -2008126, OST_CableTray = -2008130 }
+    public enum BuiltInCategory { INVALID = -1, OST_Walls = -2000011, OST_Furniture = -2000080, OST_CableTrayFitting = -2008126, OST_CableTray = -2008130 }
     public enum BuiltInParameter { INVALID = -1, RBS_CABLETRAY_HEIGHT_PARAM = -1140120, RBS_CABLETRAY_WIDTH_PARAM = -1140121 }
     public enum BuiltInParameterGroup { INVALID = -1, PG_DATA = -5000100 }
     public enum ParameterType { Invalid, Text, Integer, Number, Length, YesNo }
@@ -356,8 +356,9 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector WherePasses(ElementFilter f) { filters.Add(f); return this; }
         public IList<Element> ToElements() => this.ToList();
         public ElementId FirstElementId() => this.FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
+        /// <summary>Live, as Revit's: a change to the document while it is walked stops the walk with an exception.</summary>
         public IEnumerator<Element> GetEnumerator() =>
-            doc.elements.Values.ToList().Where(e => filters.All(f => f.PassesFilter(e))).GetEnumerator();
+            doc.elements.Values.Where(e => filters.All(f => f.PassesFilter(e))).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         class NotTypeFilter : ElementFilter { public override bool PassesFilter(Element e) => !(e is ElementType); }
     }
