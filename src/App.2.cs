@@ -16,14 +16,17 @@ namespace LorroRel
         public const int CASE_UP = 1;
         public const int CASE_NORM = 2;
         public const int CASE_RIGHT = 3;
+        // Elements the walk has reached.
+        System.Collections.Generic.HashSet<int> visited = new System.Collections.Generic.HashSet<int>();
         /// <summary>
         /// Walks the run recursively from element e, entered through in_conn, and appends points to
         /// the guide line in traversal order. prevType is the type name of the element the walk
-        /// came from. The walk stops only where a connector is unconnected or has no End-type
-        /// partner; nothing records visited elements.
+        /// came from. The walk stops where a connector is unconnected or has no End-type partner,
+        /// and at an element it has already reached, so a loop in the run ends there.
         /// </summary>
         public void ReadNext(Document doc, Element e, Connector in_conn, string prevType)
         {
+            if (!visited.Add(e.Id.IntegerValue)) { return; }
             // Dispatch is on the runtime class name, so a subclass of FamilyInstance or CableTray
             // falls through to the final else branch.
             string typename = e.GetType().Name;
@@ -132,10 +135,12 @@ namespace LorroRel
                 if (typename == "FamilyInstance")
                 {
                     FamilyInstance fi_start = e_start as FamilyInstance;
+                    // The walk begins at the START, so a loop back to it ends there.
+                    visited.Add(fi_start.Id.IntegerValue);
                     LocationPoint lp = fi_start.Location as LocationPoint;
-                    // Reading "Series" throws if the family has no such parameter, because
-                    // AsString is called on the result of LookupParameter.
-                    string series = fi_start.LookupParameter("Series").AsString();
+                    // A family with no "Series" parameter gives no series and cannot begin a line.
+                    string series = fi_start.LookupParameter("Series")?.AsString();
+                    if (series == null) { JALREZO_Util.ShowError("E21", ""); return Result.Succeeded; }
                     ConnectorSet connectorSet = fi_start.MEPModel.ConnectorManager.Connectors;
                     if (connectorSet.Size > 0)
                     {
@@ -257,6 +262,7 @@ namespace LorroRel
                 }
 
                 FamilySymbol CabinetSymbol1 = null;
+                if (family1 == null) { transaction.RollBack(); JALREZO_Util.ShowError("E20", ""); return; }
                 foreach (ElementId symid in family1.GetFamilySymbolIds())
                 {
                     CabinetSymbol1 = doc.GetElement(symid) as FamilySymbol;
@@ -334,6 +340,7 @@ namespace LorroRel
                 }
 
                 FamilySymbol TrafoSymbol1 = null;
+                if (family1 == null) { transaction.RollBack(); JALREZO_Util.ShowError("E20", ""); return; }
                 foreach (ElementId symid in family1.GetFamilySymbolIds())
                 {
                     TrafoSymbol1 = doc.GetElement(symid) as FamilySymbol;

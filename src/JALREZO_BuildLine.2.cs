@@ -67,10 +67,11 @@ namespace LorroRel
             Transaction tr = new Transaction(doc);
 
             // Row 1 holds the headers, so data starts at row 2. Column 1 must have at least seven
-            // characters for the prefix checks.
+            // characters for the prefix checks; a row with it empty is skipped.
             for (int xRow = 2; xRow <= range.Rows.Count; xRow++)
             {
                 modulCode = (string)(range.Cells[xRow,1] as Excel.Range).Value;
+                if (modulCode == null) continue;
                 if (modulCode.Substring(0,7) == "JALREZO")
                 {
                     categories[1] = "Reference";

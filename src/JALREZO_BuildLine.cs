@@ -211,9 +211,8 @@ namespace LorroRel
                 }
             }
 
-            // Only reached when all three angles are nonzero. x is applied first, then y and z are
-            // summed into one turn about the vertical axis. For example, roty = 30 and rotz = 60
-            // give one turn of -90°.
+            // Only reached when all three angles are nonzero. x is applied first, then z about the Y
+            // direction and y about the vertical axis, as in the branches above.
             if (!flag)
             {
                 {
@@ -223,12 +222,15 @@ namespace LorroRel
                         new Autodesk.Revit.DB.XYZ(px + 100, py, pz);
                     Line line1 = Line.CreateBound(origin1, x1);
                     ElementTransformUtils.RotateElement(doc, famInst.Id, line1, -x);
+                    Autodesk.Revit.DB.XYZ y1 =
+                        new Autodesk.Revit.DB.XYZ(px, py + 100, pz);
+                    ElementTransformUtils.RotateElement(doc, famInst.Id, Line.CreateBound(origin1, y1), -z);
                     Autodesk.Revit.DB.XYZ origin2 =
                         new Autodesk.Revit.DB.XYZ(px, py, pz);
                     Autodesk.Revit.DB.XYZ z1 =
                         new Autodesk.Revit.DB.XYZ(px, py, pz + 100);
                     Line line2 = Line.CreateBound(origin2, z1);
-                    ElementTransformUtils.RotateElement(doc, famInst.Id, line2, -(y + z));
+                    ElementTransformUtils.RotateElement(doc, famInst.Id, line2, -y);
                 }
             }
 

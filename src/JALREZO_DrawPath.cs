@@ -34,7 +34,7 @@ namespace LorroRel {
         return Result.Succeeded;
       }
       JALREZO_StrategyPoint p = null;
-      foreach (Connector conn in fi_start.MEPModel.ConnectorManager.Connectors) {
+      foreach (Connector conn in fi_start.MEPModel?.ConnectorManager?.Connectors ?? new ConnectorSet()) {
         if (p == null && !conn.IsConnected) {
           p = new JALREZO_StrategyPoint();
           p.point = conn.Origin;

@@ -20,8 +20,9 @@ namespace LorroRel {
             public const int CASE_RIGHT = 3;
             /// <summary>
             /// For each free end of a picked cable tray, places the series' end-cap family, turns
-            /// it in three passes, flips it if needed, and connects it. Only an unknown series
-            /// returns Cancelled, and caps already committed at earlier ends stay in the model.
+            /// it in three passes, flips it if needed, and connects it. Only an unknown series, or
+            /// one whose family is not loaded, returns Cancelled, and caps already committed at
+            /// earlier ends stay in the model.
             /// </summary>
             public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements) {
                 /*
@@ -113,6 +114,8 @@ namespace LorroRel {
                                             currentFam = e as Family;
                                         }
                                     }
+                                    // A family not loaded in the project places no cap.
+                                    if (currentFam == null) { ta.RollBack(); JALREZO_Util.ShowError("E20", ""); return Result.Cancelled; }
 
                                     //Once You have a Family to work with[currentFam], get its details...
                                     FamilySymbol familySymbol = null;

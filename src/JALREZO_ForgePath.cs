@@ -43,7 +43,8 @@ namespace LorroRel {
         switch (ty) {
           case "FamilyInstance":
             FamilyInstance fi = selectedEl as FamilyInstance;
-            ConnectorSet cons = fi.MEPModel.ConnectorManager.Connectors;
+            // A family with no MEP model, such as furniture, has no connectors.
+            ConnectorSet cons = fi.MEPModel?.ConnectorManager?.Connectors ?? new ConnectorSet();
             // Only fittings with exactly two connectors are handled.
             if (cons.Size != 2) {
               JALREZO_Util.ShowError("E07", "");

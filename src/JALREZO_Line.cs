@@ -497,13 +497,20 @@ namespace LorroRel
                                 }
 
                                 // If several families share the name, the last one wins; if none
-                                // does, fam is null and the next call throws.
+                                // does, the family is not loaded and no terminal is placed.
                                 foreach (Element e in collector)
                                 {
                                     if (e.Name == fileName)
                                     {
                                         fam = e as Family;
                                     }
+                                }
+
+                                if (fam == null)
+                                {
+                                    trans.Commit();
+                                    JALREZO_Util.ShowError("E20", "");
+                                    continue;
                                 }
 
                                 FamilySymbol symbol = null;

@@ -65,7 +65,8 @@ namespace LorroRel
             {
                 FamilyName = (string)rng.Cells[i, 1].Value;
                 // The first seven characters of column 1 choose the setup, so every family name
-                // must be at least seven characters long.
+                // must be at least seven characters long; a row with none names no product.
+                if (FamilyName == null) continue;
                 if (FamilyName.Substring(0, 7) == "JALREZO")
                 {
                     Wartgname[1] = "Reference";

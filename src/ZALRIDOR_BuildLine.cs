@@ -180,8 +180,8 @@ namespace LorroRel
                 };
             };
 
-            // Reached when no earlier block ran. The X turn comes first, then one Z-axis turn by
-            // the summed roty and rotz angles.
+            // Reached when no earlier block ran. The X turn comes first, then the Y-axis turn by
+            // rotz and the Z-axis turn by roty, as in the blocks above.
             if (!bSkip)
             {
                 XYZ p1 = new XYZ(px, py, pz);
@@ -189,10 +189,13 @@ namespace LorroRel
                 Line ay = Line.CreateBound(p1, p2);
                 ElementTransformUtils.RotateElement(doc, famInst.Id, ay, -dAx);
 
+                XYZ p5 = new XYZ(px, py + 100, pz);
+                ElementTransformUtils.RotateElement(doc, famInst.Id, Line.CreateBound(p1, p5), -dAz);
+
                 XYZ p3 = new XYZ(px, py, pz);
                 XYZ p4 = new XYZ(px, py, pz + 100);
                 Line ay2 = Line.CreateBound(p3, p4);
-                ElementTransformUtils.RotateElement(doc, famInst.Id, ay2, -(dAy + dAz));
+                ElementTransformUtils.RotateElement(doc, famInst.Id, ay2, -dAy);
             };
         }
 

@@ -158,12 +158,17 @@ namespace LorroRel {
     protected string filename = @"C:\ZALRIDOR\RevitM\xchangeM.txt";
     protected string partner = "ZALRIDOR";
 
+    // Elements the walk has reached.
+    System.Collections.Generic.HashSet<int> visited = new System.Collections.Generic.HashSet<int>();
     /// <summary>
     /// Walks the connected chain depth-first from e, reaching it through in_conn, and writes FI and
-    /// CT points in the order reached. No visited set is kept; the only guard is skipping the entry
-    /// connector.
+    /// CT points in the order reached. The entry connector is skipped, and an element already
+    /// reached is not walked again, so a loop in the run ends there.
     /// </summary>
     public void SyncNext(Document doc, Element e, Connector in_conn, string prevType) {
+      if (!visited.Add(e.Id.IntegerValue)) {
+        return;
+      }
       string ty = e.GetType().Name;
       switch (ty) {
         case "FamilyInstance":
@@ -253,15 +258,18 @@ namespace LorroRel {
           case "FamilyInstance":
             // single equipment as start (es. electric meter)
             FamilyInstance fi = selectedEl as FamilyInstance;
+            // The walk begins here, so a loop back to it ends there.
+            visited.Add(fi.Id.IntegerValue);
             LocationPoint lp = fi.Location as LocationPoint;
             double x = (lp.Point.X) * 304.8;
             double y = (lp.Point.Y) * 304.8;
             double z = (lp.Point.Z) * 304.8;
             XYZ pt = new XYZ(Math.Round(x, 0), Math.Round(y, 0), Math.Round(z, 0));
-            // Throws if the family has no Series parameter; AsString can also be null, which
-            // prints as an empty value.
-            string series = fi.LookupParameter("Series").AsString();
-            ConnectorSet cons = fi.MEPModel.ConnectorManager.Connectors;
+            // With no Series parameter, or no value in it, the series is null and prints as an
+            // empty value.
+            string series = fi.LookupParameter("Series")?.AsString();
+            // A family with no MEP model, such as furniture, has no connectors.
+            ConnectorSet cons = fi.MEPModel?.ConnectorManager?.Connectors ?? new ConnectorSet();
             XYZ norm = new XYZ(1.0, 0.0, 0.0);
             if (cons.Size > 0) {
               foreach (Connector c in cons) {

@@ -66,7 +66,9 @@ namespace LorroRel.Tests
             Assert.Equal(Result.Succeeded, Run<JALREZO_MagnetPath>(All<CableTray>()[0].Id.ToString()));
             Assert.Contains("Error E04: ", output.ToString());
             Assert.Equal(Result.Succeeded, Run<JALREZO_MagnetPath>(start.Id.ToString()));
-            Assert.Contains("Error E19: ", output.ToString());
+            Assert.Equal(1, Shown("Error E19: "));
+            Assert.Equal(Result.Succeeded, Run<JALREZO_MagnetPath>(Furniture().Id.ToString()));
+            Assert.Equal(2, Shown("Error E19: "));
         }
     }
 }

@@ -37,6 +37,18 @@ namespace LorroRel.Tests
             Assert.Equal(Result.Succeeded, Run<ZALRIDOR_SyncPath>(new FilteredElementCollector(doc).OfClass(typeof(CableTray)).FirstElementId().ToString()));
             Assert.Contains("Error E04: ", output.ToString());
             Assert.Empty(File.ReadAllText("C:\\ZALRIDOR\\RevitM\\xchangeM.txt"));
+            Assert.Equal(Result.Succeeded, Run<ZALRIDOR_SyncPath>(Furniture().Id.ToString()));
+            Assert.Contains("Error E16: ", output.ToString());
+            Assert.Equal(new[] { "SERIES=", "START;0;0;0;1;0;0" }, File.ReadAllLines("C:\\ZALRIDOR\\RevitM\\xchangeM.txt"));
+        }
+
+        [Fact]
+        public void ExportOfALoopFromEquipmentWithoutSeriesWritesEachElementOnce()
+        {
+            var meter = Ring("category;-2001040\n");
+            Assert.Equal(Result.Succeeded, Run<ZALRIDOR_SyncPath>(meter.Id.ToString()));
+            Assert.Equal(new[] { "SERIES=", "START;0;0;0;1;0;0", "CT;0;0;914;0;0;0", "CT;305;0;914;0;0;0" },
+                         File.ReadAllLines("C:\\ZALRIDOR\\RevitM\\xchangeM.txt"));
         }
     }
 }

@@ -14,7 +14,7 @@ namespace LorroRel.Tests
         public ImportTests() => CallApp("LoadLanguage");
 
         /// <summary>The sheet Xchange, as a partner tool writes it: a header row, then a busbar, an accessory,
-        /// a GEN row of 2, a copy of the busbar's product and a product whose block is missing. Columns 5 to 34
+        /// a GEN row of 2, a blank row, a copy of the busbar's product and a product whose block is missing. Columns 5 to 34
         /// hold their column number; 40, 41, 42 the position x, z, y in mm; 43 the turn about X.</summary>
         static void WriteXchange(string path)
         {
@@ -24,6 +24,7 @@ namespace LorroRel.Tests
                 new object[] { "JALREZO-BB01", "BB-1", 1, 3048, 609.6, 1524, 90, 0, "BB_2500", "JALREZO_LINE_L1" },
                 new object[] { "ACC-BRACKET", "BR-1", 1, 0, 0, 0, 0, 0, "ACC_BRACKET", "JALREZO_LINE_L1" },
                 new object[] { "GEN-SCREWS", "SC-1", 2, 304.8, 0, 0, 0, 0, "", "" },
+                null, // a blank row
                 new object[] { "JALREZO-BB02", "BB-2", 1, 6096, 609.6, 1524, 0, 1, "BB_2500", "JALREZO_LINE_L2" },
                 new object[] { "ACC-NOBLOCK", "NB-1", 1, 0, 0, 0, 0, 0, "NO_BLOCK", "JALREZO_LINE_L1" },
             };
@@ -35,6 +36,7 @@ namespace LorroRel.Tests
                 for (int r = 0; r < rows.Length; r++)
                 {
                     var v = rows[r];
+                    if (v == null) continue;
                     for (int i = 0; i < cells.Length; i++) sheet.Cell(r + 2, cells[i]).Value = XLCellValue.FromObject(v[i]);
                     sheet.Cell(r + 2, 4).Value = "Product " + v[0];
                     for (int c = 5; c <= 34; c++) sheet.Cell(r + 2, c).Value = c;
@@ -102,7 +104,7 @@ namespace LorroRel.Tests
                 (x: 90, y: 0, z: 0, hand: new XYZ(1, 0, 0), facing: new XYZ(0, 0, -1)),   // about X
                 (x: 0, y: 90, z: 90, hand: new XYZ(0, 0, 1), facing: new XYZ(1, 0, 0)),   // about Y, then about Z
                 (x: 90, y: 0, z: 90, hand: new XYZ(0, 1, 0), facing: new XYZ(0, 0, -1)),  // about Y, then about X
-                (x: 90, y: 30, z: 60, hand: new XYZ(0, -1, 0), facing: new XYZ(0, 0, -1)), // about X, then y + z about Z
+                (x: 90, y: 90, z: 90, hand: new XYZ(0, 0, 1), facing: new XYZ(0, -1, 0)),  // about X, then about Y, then about Z
             };
             foreach (var c in cases)
             {

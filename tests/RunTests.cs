@@ -40,6 +40,38 @@ namespace LorroRel.Tests
         protected static Connector Free(CableTray t) => t.ConnectorManager.Connectors.Cast<Connector>().Single(c => !c.IsConnected);
         protected static Connector[] Partners(Connector c) => c.AllRefs.Cast<Connector>().ToArray();
 
+        /// <summary>A family of the given file text, written to the routing folder, placed at the origin.</summary>
+        protected FamilyInstance Place(string name, string text)
+        {
+            string path = "c:\\JALREZO_Zucchini\\REVITM\\families\\routing\\" + name + ".rfa";
+            File.WriteAllText(path, text);
+            return Add(() => doc.Create.NewFamilyInstance(XYZ.Zero, Symbol(path), StructuralType.NonStructural));
+        }
+
+        protected FamilyInstance Furniture() => Place("DESK", "category;OST_Furniture\n");
+
+        /// <summary>A loop: trays up 3 ft from both connectors of a component (its file text then two connectors),
+        /// and one across between their tops.</summary>
+        protected FamilyInstance Ring(string text)
+        {
+            var fi = Place("RING", text + "connector;0,0,0;0,0,1;1,0,0\nconnector;1,0,0;0,0,1;1,0,0\n");
+            return Add(() =>
+            {
+                var type = JALREZO_Util.FindCableTrayTypeId(doc, "Cable Tray with Fittings");
+                XYZ a = XYZ.Zero, b = XYZ.BasisX, c = new XYZ(1, 0, 3), d = new XYZ(0, 0, 3);
+                var ends = fi.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Concat(new[] { a, d, c }.Zip(new[] { d, c, b },
+                    (from, to) => CableTray.Create(doc, type, from, to, ElementId.InvalidElementId)).SelectMany(t => t.ConnectorManager.Connectors.Cast<Connector>())).ToList();
+                foreach (var p in new[] { a, b, c, d })
+                {
+                    var two = ends.Where(x => x.Origin.IsAlmostEqualTo(p, 1e-9)).ToArray();
+                    two[0].ConnectTo(two[1]);
+                }
+                return fi;
+            });
+        }
+
+        protected int Shown(string text) => System.Text.RegularExpressions.Regex.Matches(output.ToString(), System.Text.RegularExpressions.Regex.Escape(text)).Count;
+
         /// <summary>A run up 3 ft then 4 ft along X: terminal, tray, elbow, tray, END.</summary>
         protected FamilyInstance UpThenRight()
         {
@@ -81,12 +113,24 @@ namespace LorroRel.Tests
         }
 
         [Fact]
-        public void AdjustLineFormatNeedsAConnector()
+        public void AdjustLineFormatNeedsAConnectorAndASeries()
         {
-            File.WriteAllText("c:\\JALREZO_Zucchini\\REVITM\\families\\routing\\JALREZO_TERMINAL_NONE.rfa", "category;-2008150\nparameter;Series;\"XCP-HP 2500A AL\"\n");
-            var start = PlaceStart("JALREZO_TERMINAL_NONE");
+            var start = Place("JALREZO_TERMINAL_NONE", "category;-2008150\nparameter;Series;\"XCP-HP 2500A AL\"\n");
             Assert.Equal(Result.Succeeded, Run<JALREZO_RotatePath>(start.Id.ToString()));
             Assert.Contains("Error E19: ", output.ToString());
+            var meter = Place("METER", "category;-2001040\nconnector;0,0,0;0,0,1;0,1,0\n");
+            Assert.Equal(Result.Succeeded, Run<JALREZO_RotatePath>(meter.Id.ToString()));
+            Assert.Contains("Error E21: ", output.ToString());
+        }
+
+        [Fact]
+        public void AdjustLineFormatWalksALoopOnce()
+        {
+            var start = Ring("category;-2008150\nparameter;Series;\"XCP-HP 2500A AL\"\nparameter;L;0.3\nparameter;H;0.2\n");
+            Assert.Equal(Result.Succeeded, Run<JALREZO_RotatePath>(start.Id.ToString()));
+            // Up, across, then down the other side to the START, where the walk stops; the START's second branch finds its tray walked.
+            Assert.Equal(new[] { "START", "CT", "CT", "PT", "CT", "PT", "START" }, App.Globals.guLine.pt.TakeWhile(p => p != null).Select(p => p.type));
+            Assert.Contains(start, All<FamilyInstance>());
         }
 
         [Fact]
@@ -157,6 +201,20 @@ namespace LorroRel.Tests
         }
 
         [Fact]
+        public void ARunOfASeriesWhoseTerminalIsNotLoadedGetsNoEnd()
+        {
+            // The START's Series set by hand to a series whose terminal family the project doesn't hold.
+            var start = PlaceStart(tag: "MR 1000A AL");
+            Lay(start, new XYZ(0, 0, 3));
+            var tray = All<CableTray>().Single();
+            Assert.Equal("MR 1000A AL", tray.Name);
+            Assert.Equal(1, Shown("Error E20: "));
+            Assert.Equal(Result.Cancelled, Run<JALREZO_EndPath>(tray.Id.ToString()));
+            Assert.Equal(2, Shown("Error E20: "));
+            Assert.Equal(new[] { start }, All<FamilyInstance>());
+        }
+
+        [Fact]
         public void MergeElbowEndsTheRunWhereTheElbowStood()
         {
             var start = UpThenRight();
@@ -175,7 +233,9 @@ namespace LorroRel.Tests
             Assert.Equal(Result.Succeeded, Run<JALREZO_ForgePath>(Fittings().Single().Id.ToString()));
             Assert.Contains("Error E08: ", output.ToString());
             Assert.Equal(Result.Succeeded, Run<JALREZO_ForgePath>(start.Id.ToString()));
-            Assert.Contains("Error E07: ", output.ToString());
+            Assert.Equal(1, Shown("Error E07: "));
+            Assert.Equal(Result.Succeeded, Run<JALREZO_ForgePath>(Furniture().Id.ToString()));
+            Assert.Equal(2, Shown("Error E07: "));
             Assert.Single(Fittings());
         }
     }
