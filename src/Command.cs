@@ -22,7 +22,7 @@ namespace LorroRel {
             // The filters combine, so an element must pass all three.
             FilteredElementCollector collector1 = new FilteredElementCollector(doc)
                 .WhereElementIsNotElementType()
-                .OfCategory(BuiltInCategory.INVALID)
+                .OfCategory(BuiltInCategory.OST_Walls)
                 .OfClass(typeof(Wall));
 
             foreach (Element q in collector1) {

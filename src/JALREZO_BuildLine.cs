@@ -59,7 +59,7 @@ namespace LorroRel
             FamilyParameter fp = null;
 
             var drafting_view = GetView(family_doc_prevue);
-            Transaction transaction = new Transaction(family_doc_prevue);
+            using (Transaction transaction = new Transaction(family_doc_prevue))
             {
                 transaction.Start("temp family");
 

@@ -171,9 +171,9 @@ namespace LorroRel {
                                             double upAngle = basisX2.AngleTo(basisZ);
 
                                             // AngleTo returns an unsigned angle from 0 to π. The
-                                            // sign is flipped only when the cap's X is exactly at
-                                            // a right angle to the tray's Y.
-                                            if (normAngle == Math.PI / 2) angle = -angle;
+                                            // sign is flipped only when the cap's X is at a right
+                                            // angle to the tray's Y, up to rounding.
+                                            if (Math.Abs(normAngle - Math.PI / 2) < 1e-9) angle = -angle;
 
                                             // Create a line through the location basepoint with z axis as the direction
                                             Line axis = Line.CreateBound(org, nod3);

@@ -58,6 +58,7 @@ namespace LorroRel
                 // The cast assumes "lang" is stored as a DWORD. If the key exists but has no
                 // value, the result is null and the unboxing throws.
                 n = (int)rk.GetValue("lang");
+                rk.Close();
             }
             return n;
         }

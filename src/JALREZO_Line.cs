@@ -562,8 +562,8 @@ namespace LorroRel
                                         double angleY = xx2.AngleTo(yy1);
                                         double angleZ = xx2.AngleTo(zz1);
 
-                                        // fix weird angle sign change at right angle
-                                        if (angleY == Math.PI / 2.0)
+                                        // fix weird angle sign change at right angle, up to rounding
+                                        if (Math.Abs(angleY - Math.PI / 2.0) < 1e-9)
                                         {
                                             angleX = -angleX;
                                         }

@@ -423,8 +423,9 @@ namespace LorroRel
       // Set the Windows FileSystem Settings Back to Default
       app.SharedParametersFilename = oldfile;
 
-      // Delete the Temporary File
+      // Delete the Temporary File, and the one GetTempFileName made
       System.IO.File.Delete(tempfile);
+      System.IO.File.Delete(System.IO.Path.ChangeExtension(tempfile, null));
 
       // type or instance binding?
       Binding binding = app.Create.NewTypeBinding(cats);
