@@ -55,11 +55,11 @@ namespace LorroRel
 
             DWGImportOptions import = new DWGImportOptions();
             //create new preview generic model family document
-            Document family_doc_prevue = app.NewFamilyDocument(strTemplateDrafting);
+            Document famDoc = app.NewFamilyDocument(strTemplateDrafting);
             FamilyParameter fp = null;
 
-            var drafting_view = GetView(family_doc_prevue);
-            using (Transaction transaction = new Transaction(family_doc_prevue))
+            var drafting_view = GetView(famDoc);
+            using (Transaction transaction = new Transaction(famDoc))
             {
                 transaction.Start("temp family");
 
@@ -77,14 +77,14 @@ namespace LorroRel
 
                 ElementId lId = null;
                 // scale wants to be meters
-                family_doc_prevue.Import(DWGFullname, import, drafting_view, out lId);
+                famDoc.Import(DWGFullname, import, drafting_view, out lId);
 
                 //set family and type parameters
                 for (int i = 1; i <= nCount; i++)
                 {
                     // Each name must already exist as a family parameter in the template.
-                    fp = family_doc_prevue.FamilyManager.get_Parameter(sParam[i]);
-                    family_doc_prevue.FamilyManager.SetFormula(fp, sFormula[i]);
+                    fp = famDoc.FamilyManager.get_Parameter(sParam[i]);
+                    famDoc.FamilyManager.SetFormula(fp, sFormula[i]);
                 }
 
                 transaction.Commit();
@@ -92,8 +92,8 @@ namespace LorroRel
 
             // Saving and closing happen only after the commit. The return is true on every path
             // that finishes; errors surface as exceptions.
-            family_doc_prevue.SaveAs(fileNameToSave);
-            family_doc_prevue.Close();
+            famDoc.SaveAs(fileNameToSave);
+            famDoc.Close();
             return true;
         }
 

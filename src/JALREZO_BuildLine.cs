@@ -35,7 +35,7 @@ namespace LorroRel
 
             Excel.Application xlApp = null;
             Excel.Workbook xlWorkBook = null;
-            Excel.Worksheet xlRange = null;
+            Excel.Worksheet xlSheet = null;
             
             string masterpath = "C:\\JALREZO_Brightline\\REVIT\\families\\";
             string junctionPath = "C:\\JALREZO_Brightline\\REVIT\\blocks\\";
@@ -45,24 +45,24 @@ namespace LorroRel
             xlApp = new Excel.Application();
             xlWorkBook = xlApp.Workbooks.Open("c:\\JALREZO_Brightline\\REVIT\\xchange.xlsx");
 
-            xlRange = (Excel.Worksheet)xlWorkBook.Worksheets["Xchange"];
-            Excel.Range range = xlRange.UsedRange;
+            xlSheet = (Excel.Worksheet)xlWorkBook.Worksheets["Xchange"];
+            Excel.Range range = xlSheet.UsedRange;
 
             bool firstTime = false;
-            bool steelCounter = false;
+            bool exist = false;
 
-            string[] categories = {""};
+            string[] paramNames = {""};
             string[] parameters = {""};
 
             // Slot 0 is never filled. Slots 1..paramCount are rewritten on every row, and
             // paramCount (31 or 3) limits how many are read. Leftover slots from an earlier,
             // longer row are not cleared.
-            Array.Resize(ref categories, 40);
+            Array.Resize(ref paramNames, 40);
             Array.Resize(ref parameters, 40);
 
             double dimX =0, dimY =0, dimZ =0;
-            int tmpI = 0, tmpJ = 0, tmpK = 0, paramCount = 0;
-            string modulCode ="", templateName ="", foldedRevitName ="", foldedRevitJunction ="", busbarComplete ="";
+            int rotX = 0, rotY = 0, rotZ = 0, paramCount = 0;
+            string modulCode ="", templateName ="", familyFile ="", junctionFile ="", busbarComplete ="";
             FamilySymbol revitType = null;
             Transaction tr = new Transaction(doc);
 
@@ -74,82 +74,82 @@ namespace LorroRel
                 if (modulCode == null) continue;
                 if (modulCode.Substring(0,7) == "JALREZO")
                 {
-                    categories[1] = "Reference";
+                    paramNames[1] = "Reference";
                     // Text values are wrapped in double quotes and numeric values are left bare,
                     // so the two kinds stay distinct when passed to CreateFamily.
                     parameters[1] = "\"" + Convert.ToString((range.Cells[xRow,2] as Excel.Range).Value) + "\"";
-                    categories[2] = "Material";
+                    paramNames[2] = "Material";
                     parameters[2] = "\"" + Convert.ToString((range.Cells[xRow,14] as Excel.Range).Value) + "\"";
-                    categories[3] = "A";
+                    paramNames[3] = "A";
                     parameters[3] = Convert.ToString((range.Cells[xRow,5] as Excel.Range).Value);
-                    categories[4] = "B";
+                    paramNames[4] = "B";
                     parameters[4] = Convert.ToString((range.Cells[xRow,6] as Excel.Range).Value);
-                    categories[5] = "C";
+                    paramNames[5] = "C";
                     parameters[5] = Convert.ToString((range.Cells[xRow,7] as Excel.Range).Value);
-                    categories[6] = "U";
+                    paramNames[6] = "U";
                     parameters[6] = Convert.ToString((range.Cells[xRow,8] as Excel.Range).Value);
-                    categories[7] = "Total Length";
+                    paramNames[7] = "Total Length";
                     parameters[7] = Convert.ToString((range.Cells[xRow,9] as Excel.Range).Value);
-                    categories[8] = "Nominal Current";
+                    paramNames[8] = "Nominal Current";
                     parameters[8] = Convert.ToString((range.Cells[xRow,13] as Excel.Range).Value);
-                    categories[9] = "Product Description";
+                    paramNames[9] = "Product Description";
                     parameters[9] = "\"" + Convert.ToString((range.Cells[xRow,4] as Excel.Range).Value) + "\"";
-                    categories[10] = "Product name";
+                    paramNames[10] = "Product name";
                     parameters[10] = "\"" + Convert.ToString((range.Cells[xRow,10] as Excel.Range).Value) + "\"";
-                    categories[11] = "Version";
+                    paramNames[11] = "Version";
                     parameters[11] = "\"" + Convert.ToString((range.Cells[xRow,11] as Excel.Range).Value) + "\"";
-                    categories[12] = "Device Application";
+                    paramNames[12] = "Device Application";
                     parameters[12] = "\"" + Convert.ToString((range.Cells[xRow,12] as Excel.Range).Value) + "\"";
-                    categories[13] = "Weight";
+                    paramNames[13] = "Weight";
                     // Numeric values are written with four decimals and a forced decimal point,
                     // whatever the culture. For example 1,23456 becomes "1.2346".
                     parameters[13] = (range.Cells[xRow,17] as Excel.Range).Value.ToString("0.0000").Replace(",", ".");
-                    categories[14] = "Voltage Drop (k cosphi 1.0)";
+                    paramNames[14] = "Voltage Drop (k cosphi 1.0)";
                     parameters[14] = (range.Cells[xRow,18] as Excel.Range).Value.ToString("0.0000").Replace(",", ".");
-                    categories[15] = "Voltage Drop (k cosphi 0.9)";
+                    paramNames[15] = "Voltage Drop (k cosphi 0.9)";
                     parameters[15] = (range.Cells[xRow,19] as Excel.Range).Value.ToString("0.0000").Replace(",", ".");
-                    categories[16] = "Voltage Drop (k cosphi 0.8)";
+                    paramNames[16] = "Voltage Drop (k cosphi 0.8)";
                     parameters[16] = (range.Cells[xRow,20] as Excel.Range).Value.ToString("0.0000").Replace(",", ".");
-                    categories[17] = "Voltage Drop (k cosphi 0.7)";
+                    paramNames[17] = "Voltage Drop (k cosphi 0.7)";
                     parameters[17] = (range.Cells[xRow,21] as Excel.Range).Value.ToString("0.0000").Replace(",", ".");
-                    categories[18] = "Losses";
+                    paramNames[18] = "Losses";
                     parameters[18] = (range.Cells[xRow,22] as Excel.Range).Value.ToString("0.0000").Replace(",", ".");
-                    categories[19] = "Standards";
+                    paramNames[19] = "Standards";
                     parameters[19] = "\"" + Convert.ToString((range.Cells[xRow,24] as Excel.Range).Value) + "\"";
-                    categories[20] = "Overall Busbar Dimension";
+                    paramNames[20] = "Overall Busbar Dimension";
                     parameters[20] = "\"" + Convert.ToString((range.Cells[xRow,15] as Excel.Range).Value) + "\"";
-                    categories[21] = "Overall Junction Dimension";
+                    paramNames[21] = "Overall Junction Dimension";
                     parameters[21] = "\"" + Convert.ToString((range.Cells[xRow,16] as Excel.Range).Value) + "\"";
-                    categories[22] = "Mounting Mode";
+                    paramNames[22] = "Mounting Mode";
                     parameters[22] = "\"" + Convert.ToString((range.Cells[xRow,27] as Excel.Range).Value) + "\"";
-                    categories[23] = "Color";
+                    paramNames[23] = "Color";
                     parameters[23] = "\"" + Convert.ToString((range.Cells[xRow,28] as Excel.Range).Value) + "\"";
-                    categories[24] = "Rated Operational Voltage";
+                    paramNames[24] = "Rated Operational Voltage";
                     parameters[24] = "\"" + Convert.ToString((range.Cells[xRow,30] as Excel.Range).Value) + "\"";
-                    categories[25] = "Rated Insulation Voltage";
+                    paramNames[25] = "Rated Insulation Voltage";
                     parameters[25] = "\"" + Convert.ToString((range.Cells[xRow,31] as Excel.Range).Value) + "\"";
-                    categories[26] = "Frequency";
+                    paramNames[26] = "Frequency";
                     parameters[26] = "\"" + Convert.ToString((range.Cells[xRow,23] as Excel.Range).Value) + "\"";
-                    categories[27] = "Rated Impulse Withstand Voltage";
+                    paramNames[27] = "Rated Impulse Withstand Voltage";
                     parameters[27] = "\"" + Convert.ToString((range.Cells[xRow,32] as Excel.Range).Value) + "\"";
-                    categories[28] = "Rated Short-time Withstand Current";
+                    paramNames[28] = "Rated Short-time Withstand Current";
                     parameters[28] = "\"" + Convert.ToString((range.Cells[xRow,33] as Excel.Range).Value) + "\"";
-                    categories[29] = "Rated Peak Withstand Current";
+                    paramNames[29] = "Rated Peak Withstand Current";
                     parameters[29] = "\"" + Convert.ToString((range.Cells[xRow,34] as Excel.Range).Value) + "\"";
-                    categories[30] = "IP degree of protection";
+                    paramNames[30] = "IP degree of protection";
                     parameters[30] = "\"" + Convert.ToString((range.Cells[xRow,25] as Excel.Range).Value) + "\"";
-                    categories[31] = "IK degree of protection";
+                    paramNames[31] = "IK degree of protection";
                     parameters[31] = "\"" + Convert.ToString((range.Cells[xRow,26] as Excel.Range).Value) + "\"";
                     templateName = "Z_generic";
                     paramCount = 31;
                 }
                 else
                 {
-                    categories[1] = "Reference";
+                    paramNames[1] = "Reference";
                     parameters[1] = "\"" + Convert.ToString((range.Cells[xRow,2] as Excel.Range).Value) + "\"";
-                    categories[2] = "Quantity";
+                    paramNames[2] = "Quantity";
                     parameters[2] = Convert.ToString((range.Cells[xRow,3] as Excel.Range).Value);
-                    categories[3] = "Product Description";
+                    paramNames[3] = "Product Description";
                     parameters[3] = "\"" + Convert.ToString((range.Cells[xRow,4] as Excel.Range).Value) + "\"";
 
                     // The "ACC" prefix selects the accessory template, and every other non-busbar
@@ -209,8 +209,8 @@ namespace LorroRel
                             for (int jRow = 1; jRow <= int.Parse(parameters[2]); jRow++)
                             {
                                 var busbarInst = doc.Create.NewFamilyInstance(origin, revitType, StructuralType.NonStructural);
-                                Parameter mkpar = busbarInst.LookupParameter(categories[1]); mkpar.Set((string)(range.Cells[xRow,2] as Excel.Range).Value);
-                                Parameter dcpar = busbarInst.LookupParameter(categories[3]); dcpar.Set((string)(range.Cells[xRow,4] as Excel.Range).Value);
+                                Parameter mkpar = busbarInst.LookupParameter(paramNames[1]); mkpar.Set((string)(range.Cells[xRow,2] as Excel.Range).Value);
+                                Parameter dcpar = busbarInst.LookupParameter(paramNames[3]); dcpar.Set((string)(range.Cells[xRow,4] as Excel.Range).Value);
                             }
 
                             loaded = true;
@@ -235,8 +235,8 @@ namespace LorroRel
                                 for (int jRow = 1; jRow <= int.Parse(parameters[2]); jRow++)
                                 {
                                     var busbarInst = doc.Create.NewFamilyInstance(origin, revitType, StructuralType.NonStructural);
-                                    Parameter mkpar = busbarInst.LookupParameter(categories[1]); mkpar.Set((string)(range.Cells[xRow,2] as Excel.Range).Value);
-                                    Parameter dcpar = busbarInst.LookupParameter(categories[3]); dcpar.Set((string)(range.Cells[xRow,4] as Excel.Range).Value);
+                                    Parameter mkpar = busbarInst.LookupParameter(paramNames[1]); mkpar.Set((string)(range.Cells[xRow,2] as Excel.Range).Value);
+                                    Parameter dcpar = busbarInst.LookupParameter(paramNames[3]); dcpar.Set((string)(range.Cells[xRow,4] as Excel.Range).Value);
                                 }
                                 break;
                             }
@@ -253,43 +253,43 @@ namespace LorroRel
                     dimZ = (double)(range.Cells[xRow,41] as Excel.Range).Value / 304.8;
                     // Columns 43 to 45 are whole-number orientation values that RotateInstance
                     // applies about the placed point.
-                    tmpI = (int)(range.Cells[xRow,43] as Excel.Range).Value;
-                    tmpJ = (int)(range.Cells[xRow,44] as Excel.Range).Value;
-                    tmpK = (int)(range.Cells[xRow,45] as Excel.Range).Value;
+                    rotX = (int)(range.Cells[xRow,43] as Excel.Range).Value;
+                    rotY = (int)(range.Cells[xRow,44] as Excel.Range).Value;
+                    rotZ = (int)(range.Cells[xRow,45] as Excel.Range).Value;
                     // Column 46 picks the path. Zero rebuilds and reloads the family from the
                     // sheet data. Any other value reuses the type of an instance already named
                     // busbarKind.
-                    if ((int)(range.Cells[xRow,46] as Excel.Range).Value == 0) { steelCounter = false;}
-                    else { steelCounter = true;}
+                    if ((int)(range.Cells[xRow,46] as Excel.Range).Value == 0) { exist = false;}
+                    else { exist = true;}
 
                     // Column 47 names both the family file and the junction drawing, and column 48
                     // is the text written into JALREZO_LABEL.
                     busbarKind = (string)(range.Cells[xRow,47] as Excel.Range).Value;
                     busbarComplete = (string)(range.Cells[xRow,48] as Excel.Range).Value;
 
-                    foldedRevitName = masterpath + busbarKind + ".rfa";
-                    foldedRevitJunction = junctionPath + busbarKind + ".dwg";
+                    familyFile = masterpath + busbarKind + ".rfa";
+                    junctionFile = junctionPath + busbarKind + ".dwg";
 
                     // The junction .dwg must exist for busbarKind, otherwise the row is reported
                     // and nothing is built or placed.
-                    if (System.IO.File.Exists(foldedRevitJunction))
+                    if (System.IO.File.Exists(junctionFile))
                     {
-                        if (!steelCounter)
+                        if (!exist)
                         {
                             // The old family is purged before it is rebuilt and loaded again. That
                             // lets LoadFamily bring in the freshly written .rfa instead of finding
                             // the name taken and returning null.
                             JALREZO_Util.JALREZO_PurgeFamily(doc, busbarKind);
                             // CreateFamily writes the .rfa from the template and receives only the
-                            // first paramCount entries of categories and parameters. It runs
+                            // first paramCount entries of paramNames and parameters. It runs
                             // outside a transaction because it works on its own family document.
-                            CreateFamily(app, doc, foldedRevitName, templateName, foldedRevitJunction, categories, parameters, paramCount);
+                            CreateFamily(app, doc, familyFile, templateName, junctionFile, paramNames, parameters, paramCount);
 
                             // One Transaction object is reused. Each row starts it and commits it
                             // before the next row starts it again.
                             tr.Start("new instance");
                             Family family;
-                            doc.LoadFamily(foldedRevitName, out family);
+                            doc.LoadFamily(familyFile, out family);
                             if (family != null)
                             {
                                 foreach (ElementId sid in family.GetFamilySymbolIds())
@@ -299,7 +299,7 @@ namespace LorroRel
                                 }
                                 XYZ origin = new XYZ (dimX, dimY, dimZ);
                                 var familyInstance = doc.Create.NewFamilyInstance(origin, revitType, StructuralType.NonStructural);
-                                RotateInstance(doc, familyInstance, dimX, dimY, dimZ, tmpI, tmpJ, tmpK);
+                                RotateInstance(doc, familyInstance, dimX, dimY, dimZ, rotX, rotY, rotZ);
                                 Parameter r_lbl = familyInstance.LookupParameter("JALREZO_LABEL"); r_lbl.Set(busbarComplete);
                             }
                             tr.Commit();
@@ -319,7 +319,7 @@ namespace LorroRel
                                     tr.Start("dupli instance");
                                     XYZ origin = new XYZ (dimX, dimY, dimZ);
                                     var familyInstance = doc.Create.NewFamilyInstance(origin, revitType, StructuralType.NonStructural);
-                                    RotateInstance(doc, familyInstance, dimX, dimY, dimZ, tmpI, tmpJ, tmpK);
+                                    RotateInstance(doc, familyInstance, dimX, dimY, dimZ, rotX, rotY, rotZ);
 
                                     Parameter r_lbl = familyInstance.LookupParameter("JALREZO_LABEL"); r_lbl.Set(busbarComplete);
 
@@ -331,7 +331,7 @@ namespace LorroRel
                     }
                     else
                     {
-                        TaskDialog.Show (JALREZO_Util.GetMessage("ID_ERR_E05"), foldedRevitJunction);
+                        TaskDialog.Show (JALREZO_Util.GetMessage("ID_ERR_E05"), junctionFile);
                     }
                 }
             }

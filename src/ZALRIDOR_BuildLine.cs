@@ -40,10 +40,10 @@ namespace LorroRel
             bool exist = false;
             // Slot 0 of both arrays is never filled; parameter pairs live in slots 1 to
             // ParamCount, and resizing to 40 leaves room up to index 39.
-            string[] Wartgname = { "" };
-            string[] WartgValue = { "" };
-            Array.Resize(ref Wartgname, 40);
-            Array.Resize(ref WartgValue, 40);
+            string[] paramNames = { "" };
+            string[] parameters = { "" };
+            Array.Resize(ref paramNames, 40);
+            Array.Resize(ref parameters, 40);
 
             double X = 0; double Y = 0; double Z = 0;
             int RotX = 0; int RotY = 0; int RotZ = 0; int ParamCount = 0;
@@ -54,7 +54,7 @@ namespace LorroRel
             string nameblock = "";
             string instancename = "";
 
-            Autodesk.Revit.DB.FamilySymbol symbols = null;
+            Autodesk.Revit.DB.FamilySymbol symbol = null;
 
 
             // One transaction object is reused for every row; each branch starts and commits it,
@@ -69,73 +69,73 @@ namespace LorroRel
                 if (FamilyName == null) continue;
                 if (FamilyName.Substring(0, 7) == "JALREZO")
                 {
-                    Wartgname[1] = "Reference";
+                    paramNames[1] = "Reference";
                     // Text parameters are wrapped in double quotes, while numeric ones (A, B, C,
                     // U, lengths, current) are passed bare.
-                    WartgValue[1] = "\"" + Convert.ToString(rng.Cells[i, 2].Value) + "\"";
-                    Wartgname[2] = "Material";
-                    WartgValue[2] = "\"" + Convert.ToString(rng.Cells[i, 14].Value) + "\"";
-                    Wartgname[3] = "A";
-                    WartgValue[3] = Convert.ToString(rng.Cells[i, 5].Value);
-                    Wartgname[4] = "B";
-                    WartgValue[4] = Convert.ToString(rng.Cells[i, 6].Value);
-                    Wartgname[5] = "C";
-                    WartgValue[5] = Convert.ToString(rng.Cells[i, 7].Value);
-                    Wartgname[6] = "U";
-                    WartgValue[6] = Convert.ToString(rng.Cells[i, 8].Value);
-                    Wartgname[7] = "Total Length";
-                    WartgValue[7] = Convert.ToString(rng.Cells[i, 9].Value);
-                    Wartgname[8] = "Nominal Current";
-                    WartgValue[8] = Convert.ToString(rng.Cells[i, 13].Value);
-                    Wartgname[9] = "Product Description";
-                    WartgValue[9] = "\"" + Convert.ToString(rng.Cells[i, 4].Value) + "\"";
-                    Wartgname[10] = "Product name";
-                    WartgValue[10] = "\"" + Convert.ToString(rng.Cells[i, 10].Value) + "\"";
-                    Wartgname[11] = "Version";
-                    WartgValue[11] = "\"" + Convert.ToString(rng.Cells[i, 11].Value) + "\"";
-                    Wartgname[12] = "Device Application";
-                    WartgValue[12] = "\"" + Convert.ToString(rng.Cells[i, 12].Value) + "\"";
-                    Wartgname[13] = "Weight";
+                    parameters[1] = "\"" + Convert.ToString(rng.Cells[i, 2].Value) + "\"";
+                    paramNames[2] = "Material";
+                    parameters[2] = "\"" + Convert.ToString(rng.Cells[i, 14].Value) + "\"";
+                    paramNames[3] = "A";
+                    parameters[3] = Convert.ToString(rng.Cells[i, 5].Value);
+                    paramNames[4] = "B";
+                    parameters[4] = Convert.ToString(rng.Cells[i, 6].Value);
+                    paramNames[5] = "C";
+                    parameters[5] = Convert.ToString(rng.Cells[i, 7].Value);
+                    paramNames[6] = "U";
+                    parameters[6] = Convert.ToString(rng.Cells[i, 8].Value);
+                    paramNames[7] = "Total Length";
+                    parameters[7] = Convert.ToString(rng.Cells[i, 9].Value);
+                    paramNames[8] = "Nominal Current";
+                    parameters[8] = Convert.ToString(rng.Cells[i, 13].Value);
+                    paramNames[9] = "Product Description";
+                    parameters[9] = "\"" + Convert.ToString(rng.Cells[i, 4].Value) + "\"";
+                    paramNames[10] = "Product name";
+                    parameters[10] = "\"" + Convert.ToString(rng.Cells[i, 10].Value) + "\"";
+                    paramNames[11] = "Version";
+                    parameters[11] = "\"" + Convert.ToString(rng.Cells[i, 11].Value) + "\"";
+                    paramNames[12] = "Device Application";
+                    parameters[12] = "\"" + Convert.ToString(rng.Cells[i, 12].Value) + "\"";
+                    paramNames[13] = "Weight";
                     // Numbers are written with four decimals, and any comma is turned into a dot
                     // so the decimal mark is the same on every locale; 12.5 on a comma locale
                     // gives "12,5000", then "12.5000".
-                    WartgValue[13] = rng.Cells[i, 17].Value.ToString("0.0000").Replace(",", ".");
-                    Wartgname[14] = "Voltage Drop (k cosphi 1.0)";
-                    WartgValue[14] = rng.Cells[i, 18].Value.ToString("0.0000").Replace(",", ".");
-                    Wartgname[15] = "Voltage Drop (k cosphi 0.9)";
-                    WartgValue[15] = rng.Cells[i, 19].Value.ToString("0.0000").Replace(",", ".");
-                    Wartgname[16] = "Voltage Drop (k cosphi 0.8)";
-                    WartgValue[16] = rng.Cells[i, 20].Value.ToString("0.0000").Replace(",", ".");
-                    Wartgname[17] = "Voltage Drop (k cosphi 0.7)";
-                    WartgValue[17] = rng.Cells[i, 21].Value.ToString("0.0000").Replace(",", ".");
-                    Wartgname[18] = "Losses";
-                    WartgValue[18] = rng.Cells[i, 22].Value.ToString("0.0000").Replace(",", ".");
-                    Wartgname[19] = "Standards";
-                    WartgValue[19] = "\"" + Convert.ToString(rng.Cells[i, 24].Value) + "\"";
-                    Wartgname[20] = "Overall Busbar Dimension";
-                    WartgValue[20] = "\"" + Convert.ToString(rng.Cells[i, 15].Value) + "\"";
-                    Wartgname[21] = "Overall Junction Dimension";
-                    WartgValue[21] = "\"" + Convert.ToString(rng.Cells[i, 16].Value) + "\"";
-                    Wartgname[22] = "Mounting Mode";
-                    WartgValue[22] = "\"" + Convert.ToString(rng.Cells[i, 27].Value) + "\"";
-                    Wartgname[23] = "Color";
-                    WartgValue[23] = "\"" + Convert.ToString(rng.Cells[i, 28].Value) + "\"";
-                    Wartgname[24] = "Rated Operational Voltage";
-                    WartgValue[24] = "\"" + Convert.ToString(rng.Cells[i, 30].Value) + "\"";
-                    Wartgname[25] = "Rated Insulation Voltage";
-                    WartgValue[25] = "\"" + Convert.ToString(rng.Cells[i, 31].Value) + "\"";
-                    Wartgname[26] = "Frequency";
-                    WartgValue[26] = "\"" + Convert.ToString(rng.Cells[i, 23].Value) + "\"";
-                    Wartgname[27] = "Rated Impulse Withstand Voltage";
-                    WartgValue[27] = "\"" + Convert.ToString(rng.Cells[i, 32].Value) + "\"";
-                    Wartgname[28] = "Rated Short-time Withstand Current";
-                    WartgValue[28] = "\"" + Convert.ToString(rng.Cells[i, 33].Value) + "\"";
-                    Wartgname[29] = "Rated Peak Withstand Current";
-                    WartgValue[29] = "\"" + Convert.ToString(rng.Cells[i, 34].Value) + "\"";
-                    Wartgname[30] = "IP degree of protection";
-                    WartgValue[30] = "\"" + Convert.ToString(rng.Cells[i, 25].Value) + "\"";
-                    Wartgname[31] = "IK degree of protection";
-                    WartgValue[31] = "\"" + Convert.ToString(rng.Cells[i, 26].Value) + "\"";
+                    parameters[13] = rng.Cells[i, 17].Value.ToString("0.0000").Replace(",", ".");
+                    paramNames[14] = "Voltage Drop (k cosphi 1.0)";
+                    parameters[14] = rng.Cells[i, 18].Value.ToString("0.0000").Replace(",", ".");
+                    paramNames[15] = "Voltage Drop (k cosphi 0.9)";
+                    parameters[15] = rng.Cells[i, 19].Value.ToString("0.0000").Replace(",", ".");
+                    paramNames[16] = "Voltage Drop (k cosphi 0.8)";
+                    parameters[16] = rng.Cells[i, 20].Value.ToString("0.0000").Replace(",", ".");
+                    paramNames[17] = "Voltage Drop (k cosphi 0.7)";
+                    parameters[17] = rng.Cells[i, 21].Value.ToString("0.0000").Replace(",", ".");
+                    paramNames[18] = "Losses";
+                    parameters[18] = rng.Cells[i, 22].Value.ToString("0.0000").Replace(",", ".");
+                    paramNames[19] = "Standards";
+                    parameters[19] = "\"" + Convert.ToString(rng.Cells[i, 24].Value) + "\"";
+                    paramNames[20] = "Overall Busbar Dimension";
+                    parameters[20] = "\"" + Convert.ToString(rng.Cells[i, 15].Value) + "\"";
+                    paramNames[21] = "Overall Junction Dimension";
+                    parameters[21] = "\"" + Convert.ToString(rng.Cells[i, 16].Value) + "\"";
+                    paramNames[22] = "Mounting Mode";
+                    parameters[22] = "\"" + Convert.ToString(rng.Cells[i, 27].Value) + "\"";
+                    paramNames[23] = "Color";
+                    parameters[23] = "\"" + Convert.ToString(rng.Cells[i, 28].Value) + "\"";
+                    paramNames[24] = "Rated Operational Voltage";
+                    parameters[24] = "\"" + Convert.ToString(rng.Cells[i, 30].Value) + "\"";
+                    paramNames[25] = "Rated Insulation Voltage";
+                    parameters[25] = "\"" + Convert.ToString(rng.Cells[i, 31].Value) + "\"";
+                    paramNames[26] = "Frequency";
+                    parameters[26] = "\"" + Convert.ToString(rng.Cells[i, 23].Value) + "\"";
+                    paramNames[27] = "Rated Impulse Withstand Voltage";
+                    parameters[27] = "\"" + Convert.ToString(rng.Cells[i, 32].Value) + "\"";
+                    paramNames[28] = "Rated Short-time Withstand Current";
+                    parameters[28] = "\"" + Convert.ToString(rng.Cells[i, 33].Value) + "\"";
+                    paramNames[29] = "Rated Peak Withstand Current";
+                    parameters[29] = "\"" + Convert.ToString(rng.Cells[i, 34].Value) + "\"";
+                    paramNames[30] = "IP degree of protection";
+                    parameters[30] = "\"" + Convert.ToString(rng.Cells[i, 25].Value) + "\"";
+                    paramNames[31] = "IK degree of protection";
+                    parameters[31] = "\"" + Convert.ToString(rng.Cells[i, 26].Value) + "\"";
 
                     TemplateName = "Z_generic";
                     ParamCount = 31;
@@ -144,14 +144,14 @@ namespace LorroRel
                 }
                 else
                 {
-                    Wartgname[1] = "Reference";
-                    WartgValue[1] = "\"" + Convert.ToString(rng.Cells[i, 2].Value) + "\"";
-                    Wartgname[2] = "Quantity";
+                    paramNames[1] = "Reference";
+                    parameters[1] = "\"" + Convert.ToString(rng.Cells[i, 2].Value) + "\"";
+                    paramNames[2] = "Quantity";
                     // For non-JALREZO rows, slot 2 holds the quantity, which the GEN branch parses as
                     // an integer to decide how many copies to place.
-                    WartgValue[2] = Convert.ToString(rng.Cells[i, 3].Value);
-                    Wartgname[3] = "Product Description";
-                    WartgValue[3] = "\"" + Convert.ToString(rng.Cells[i, 4].Value) + "\"";
+                    parameters[2] = Convert.ToString(rng.Cells[i, 3].Value);
+                    paramNames[3] = "Product Description";
+                    parameters[3] = "\"" + Convert.ToString(rng.Cells[i, 4].Value) + "\"";
 
                     if (FamilyName.Substring(0, 3) == "ACC")
                     { TemplateName = "Z_generic_acc"; }
@@ -204,22 +204,22 @@ namespace LorroRel
                             // type visited is the one placed.
                             foreach (Autodesk.Revit.DB.ElementId id in BlockFamily.GetFamilySymbolIds())
                             {
-                                symbols = doc.GetElement(id) as Autodesk.Revit.DB.FamilySymbol;
-                                symbols.Activate();
+                                symbol = doc.GetElement(id) as Autodesk.Revit.DB.FamilySymbol;
+                                symbol.Activate();
 
 
                             }
                             Autodesk.Revit.DB.XYZ xyz = new Autodesk.Revit.DB.XYZ(X, Y, Z);
                             // All copies go at the same point, one per unit of quantity; a
                             // quantity of 0 places none.
-                            for (int qty = 1; qty <= int.Parse(WartgValue[2]); qty++)
+                            for (int qty = 1; qty <= int.Parse(parameters[2]); qty++)
                             {
 
-                                Autodesk.Revit.DB.FamilyInstance fi = doc.Create.NewFamilyInstance(xyz, symbols, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
-                                Autodesk.Revit.DB.Parameter parameter1 = fi.LookupParameter(Wartgname[1]);
+                                Autodesk.Revit.DB.FamilyInstance fi = doc.Create.NewFamilyInstance(xyz, symbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                                Autodesk.Revit.DB.Parameter parameter1 = fi.LookupParameter(paramNames[1]);
                                 parameter1.Set((string)rng.Cells[i, 2].Value);
 
-                                Autodesk.Revit.DB.Parameter parameter2 = fi.LookupParameter(Wartgname[3]);
+                                Autodesk.Revit.DB.Parameter parameter2 = fi.LookupParameter(paramNames[3]);
                                 parameter2.Set((string)rng.Cells[i, 4].Value);
 
 
@@ -245,16 +245,16 @@ namespace LorroRel
                         {
                             if (fi.Name == TemplateName)
                             {
-                                symbols = fi.Symbol;
+                                symbol = fi.Symbol;
 
                                 Autodesk.Revit.DB.XYZ xyz = new Autodesk.Revit.DB.XYZ(X, Y, Z);
-                                for (int qty = 1; qty <= int.Parse(WartgValue[2]); qty++)
+                                for (int qty = 1; qty <= int.Parse(parameters[2]); qty++)
                                 {
 
-                                    Autodesk.Revit.DB.FamilyInstance fi2 = doc.Create.NewFamilyInstance(xyz, symbols, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
-                                    Autodesk.Revit.DB.Parameter parameter1 = fi2.LookupParameter(Wartgname[1]);
+                                    Autodesk.Revit.DB.FamilyInstance fi2 = doc.Create.NewFamilyInstance(xyz, symbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                                    Autodesk.Revit.DB.Parameter parameter1 = fi2.LookupParameter(paramNames[1]);
                                     parameter1.Set((string)rng.Cells[i, 2].Value);
-                                    Autodesk.Revit.DB.Parameter parameter2 = fi2.LookupParameter(Wartgname[3]);
+                                    Autodesk.Revit.DB.Parameter parameter2 = fi2.LookupParameter(paramNames[3]);
                                     parameter2.Set((string)rng.Cells[i, 4].Value);
 
 
@@ -301,7 +301,7 @@ namespace LorroRel
                             // the block with the collected parameters. This happens before the
                             // transaction starts, and the new file is loaded inside it.
                             JALREZO_Util.JALREZO_PurgeFamily(doc, ProductType);
-                            CreateFamily(app, doc, templatefamily, TemplateName, nameblock, Wartgname, WartgValue, ParamCount);
+                            CreateFamily(app, doc, templatefamily, TemplateName, nameblock, paramNames, parameters, ParamCount);
 
                             tg.Start("new instance");
 
@@ -312,13 +312,13 @@ namespace LorroRel
                             {
                                 foreach (Autodesk.Revit.DB.ElementId id in BlockFamily.GetFamilySymbolIds())
                                 {
-                                    symbols = doc.GetElement(id) as Autodesk.Revit.DB.FamilySymbol;
-                                    symbols.Activate();
+                                    symbol = doc.GetElement(id) as Autodesk.Revit.DB.FamilySymbol;
+                                    symbol.Activate();
 
 
                                 }
                                 Autodesk.Revit.DB.XYZ xyz = new Autodesk.Revit.DB.XYZ(X, Y, Z);
-                                Autodesk.Revit.DB.FamilyInstance fi = doc.Create.NewFamilyInstance(xyz, symbols, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                                Autodesk.Revit.DB.FamilyInstance fi = doc.Create.NewFamilyInstance(xyz, symbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
 
                                 // Rotation is applied about the insertion point, using
                                 // whole-number angles from columns 43 to 45.
@@ -341,11 +341,11 @@ namespace LorroRel
                             {
                                 if (fi.Name == ProductType)
                                 {
-                                    symbols = fi.Symbol;
+                                    symbol = fi.Symbol;
                                     tg.Start("dupli instance");
 
                                     Autodesk.Revit.DB.XYZ xyz = new Autodesk.Revit.DB.XYZ(X, Y, Z);
-                                    Autodesk.Revit.DB.FamilyInstance fi2 = doc.Create.NewFamilyInstance(xyz, symbols, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                                    Autodesk.Revit.DB.FamilyInstance fi2 = doc.Create.NewFamilyInstance(xyz, symbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
 
                                     RotateInstance(doc, fi2, X, Y, Z, RotX, RotY, RotZ);
 
