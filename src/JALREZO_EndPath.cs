@@ -70,8 +70,6 @@ namespace LorroRel {
                                 XYZ basisZ = conn.CoordinateSystem.BasisZ;
                                 XYZ basisY = conn.CoordinateSystem.BasisY;
                                 XYZ basisX = conn.CoordinateSystem.BasisX;
-                                // Feet to millimetres, e.g. an X of 1.0 ft becomes 304.8 mm.
-                                XYZ testloc = conn.Origin.Multiply(304.8);
 
 
                                 XYZ org = conn.Origin;
@@ -79,13 +77,6 @@ namespace LorroRel {
                                 // needs two distinct endpoints, and nod is used again in the final
                                 // facing check.
                                 XYZ nod = org.Add(basisZ.Multiply(10));
-                                XYZ nod1 = org.Add(basisY.Multiply(10));
-                                XYZ nod2 = org.Add(basisX.Multiply(10));
-
-                                // Each millimetre coordinate is rounded to the nearest whole
-                                // value, e.g. 304.8 becomes 305.
-                                XYZ txy1 = new XYZ((int)System.Math.Round(testloc.X, 0), (int)System.Math.Round(testloc.Y, 0), (int)System.Math.Round(testloc.Z, 0));
-
 
                                 // Ends that already have a connection get no cap.
                                 if (!conn.IsConnected) {
@@ -99,7 +90,6 @@ namespace LorroRel {
                                     // connector origin.
                                     double distance = 0;
 
-                                    XYZ org1 = org;
                                     FilteredElementCollector col = new FilteredElementCollector(doc)
                                         .OfClass(typeof(Family));
                                     Family currentFam = null;
@@ -127,7 +117,7 @@ namespace LorroRel {
                                     }
 
                                     // Inserted at the tray connector origin, before any rotation.
-                                    FamilyInstance newbie = doc.Create.NewFamilyInstance(org1, familySymbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                                    FamilyInstance newbie = doc.Create.NewFamilyInstance(org, familySymbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
                                     // The family must define both parameters. "Series" stores the
                                     // tray type name.
                                     newbie.LookupParameter("JALREZO_LABEL").Set("JALREZO_LINE_L1");
@@ -152,13 +142,10 @@ namespace LorroRel {
                                             XYZ basisZ2 = newconn.CoordinateSystem.BasisZ;
                                             XYZ basisY2 = newconn.CoordinateSystem.BasisY;
                                             XYZ basisX2 = newconn.CoordinateSystem.BasisX;
-                                            XYZ testloc2 = newconn.Origin.Multiply(304.8);
 
-                                            XYZ org2 = newconn.Origin;
                                             // Rotation axes pass through the tray connector
                                             // origin, not the cap connector origin.
                                             XYZ nod3 = org.Add(basisZ2.Multiply(10));
-                                            XYZ nod4 = org.Add(basisY2.Multiply(10));
                                             XYZ nod5 = org.Add(basisX2.Multiply(10));
 
                                             Transaction t = new Transaction(doc);
@@ -168,12 +155,11 @@ namespace LorroRel {
                                             //  Calculate the angle between the two coordinate systems
                                             double angle = basisX2.AngleTo(basisX);
                                             double normAngle = basisX2.AngleTo(basisY);
-                                            double upAngle = basisX2.AngleTo(basisZ);
 
                                             // AngleTo returns an unsigned angle from 0 to π. The
                                             // sign is flipped only when the cap's X is at a right
                                             // angle to the tray's Y, up to rounding.
-                                            if (Math.Abs(normAngle - Math.PI / 2) < 1e-9) angle = -angle;
+                                            if (Math.Abs(normAngle - Math.PI / 2) < JALREZO_Util._eps) angle = -angle;
 
                                             // Create a line through the location basepoint with z axis as the direction
                                             Line axis = Line.CreateBound(org, nod3);
@@ -194,7 +180,6 @@ namespace LorroRel {
                                             basisY2 = newconn.CoordinateSystem.BasisY;
                                             basisX2 = newconn.CoordinateSystem.BasisX;
                                             nod3 = org.Add(basisZ2.Multiply(10));
-                                            nod4 = org.Add(basisY2.Multiply(10));
                                             nod5 = org.Add(basisX2.Multiply(10));
 
                                             // Second pass: turns about the cap X axis so the cap Z

@@ -80,7 +80,6 @@ namespace LorroRel {
             if (fc != null) {
               LocationPoint lp = fi.Location as LocationPoint;
               XYZ pt = new XYZ(lp.Point.X, lp.Point.Y, lp.Point.Z);
-              XYZ pt1 = fc.Origin;
               Transaction t = new Transaction(doc);
               t.Start("delete elbow");
               // The fitting is deleted before its partner connector is moved, inside one

@@ -38,8 +38,6 @@ namespace LorroRel
             for (int i = 0; i < nCount; i++)
             {
                 Autodesk.Revit.DB.ElementId ei = pt[i].elId;
-                Autodesk.Revit.DB.XYZ pp = pt[i].pos;
-                string ss1 = pt[i].type;
 
                 //////// delete it
                 if (ei != null)
@@ -96,10 +94,6 @@ namespace LorroRel
                             Autodesk.Revit.DB.XYZ yy1 = con.CoordinateSystem.BasisY;
                             Autodesk.Revit.DB.XYZ xx1 = con.CoordinateSystem.BasisX;
 
-                            // Revit stores lengths in internal feet and 304.8 is millimetres per
-                            // foot, so this and the other 304.8 products give millimetres; tray
-                            // geometry itself is always built from the unscaled feet values.
-                            Autodesk.Revit.DB.XYZ pp2 = con.Origin.Multiply(304.8);
                             Autodesk.Revit.DB.XYZ pp1 = con.Origin;
 
                             Autodesk.Revit.DB.XYZ pp1a = pp1.Add(zz1.Multiply(100));
@@ -122,8 +116,7 @@ namespace LorroRel
                                 Transaction trans = new Transaction(doc);
                                 trans.Start("rebuild start");
 
-                                Autodesk.Revit.DB.ElementId eleTypeId =
-                                    JALREZO_Util.JALREZO_CableTrayType(doc, seriesName);
+                                JALREZO_Util.JALREZO_CableTrayType(doc, seriesName);
 
                                 Autodesk.Revit.DB.ElementId eleTypeId2 =
                                     JALREZO_Util.FindCableTrayTypeId(doc, seriesName);
@@ -232,7 +225,6 @@ namespace LorroRel
                             double angleX = zz1.AngleTo(XYZ.BasisX);
                             double angleY = zz1.AngleTo(XYZ.BasisY);
 
-                            Autodesk.Revit.DB.XYZ pp2 = con.Origin.Multiply(304.8);
                             Autodesk.Revit.DB.XYZ pp1 = con.Origin;
 
                             if (!con.IsConnected)
@@ -333,21 +325,21 @@ namespace LorroRel
 
                                             if (nMode == 2)
                                             {
-                                                foreach (Parameter ber in newFitting.Parameters)
+                                                foreach (Parameter param in newFitting.Parameters)
                                                 {
                                                     // The fitting's "Width" and "Height" are swapped for
                                                     // a BasisY turn, so its cross-section matches the
                                                     // turned trays.
-                                                    if (ber.Definition.Name == "Width") { ber.Set(height); };
-                                                    if (ber.Definition.Name == "Height") { ber.Set(width); };
+                                                    if (param.Definition.Name == "Width") { param.Set(height); };
+                                                    if (param.Definition.Name == "Height") { param.Set(width); };
                                                 }
                                             }
                                             else
                                             {
-                                                foreach (Parameter ber in newFitting.Parameters)
+                                                foreach (Parameter param in newFitting.Parameters)
                                                 {
-                                                    if (ber.Definition.Name == "Width") { ber.Set(width); };
-                                                    if (ber.Definition.Name == "Height") { ber.Set(height); };
+                                                    if (param.Definition.Name == "Width") { param.Set(width); };
+                                                    if (param.Definition.Name == "Height") { param.Set(height); };
                                                 }
                                             }
                                         }
@@ -465,10 +457,6 @@ namespace LorroRel
                             Autodesk.Revit.DB.XYZ pp1 = con.Origin;
                             Autodesk.Revit.DB.XYZ pp2 = pp1.Add(zz1.Multiply(10));
 
-                            Autodesk.Revit.DB.XYZ pp3 = pp1.Add(yy1.Multiply(10));
-
-                            Autodesk.Revit.DB.XYZ pp4 = pp1.Add(xx1.Multiply(10));
-
                             if (!con.IsConnected)
                             {
                                 // Start modification group 
@@ -477,8 +465,6 @@ namespace LorroRel
                                 trans.Start("place END terminal");
 
                                 double heightShift = 0;
-
-                                XYZ orien = pp1;
 
                                 FilteredElementCollector collector = new FilteredElementCollector(doc)
                                     .OfClass(typeof(Family));
@@ -525,7 +511,7 @@ namespace LorroRel
                                     symbol.Activate();
                                 }
 
-                                FamilyInstance fi =   doc.Create.NewFamilyInstance(orien, symbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                                FamilyInstance fi =   doc.Create.NewFamilyInstance(pp1, symbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
 
 
                                 fi.LookupParameter("JALREZO_LABEL").Set("JALREZO_LINE_L1");
@@ -546,11 +532,7 @@ namespace LorroRel
                                         Autodesk.Revit.DB.XYZ yy2 = con2.CoordinateSystem.BasisY;
                                         Autodesk.Revit.DB.XYZ xx2 = con2.CoordinateSystem.BasisX;
 
-                                        Autodesk.Revit.DB.XYZ pp12 = con2.Origin.Multiply(304.8);
-                                        Autodesk.Revit.DB.XYZ pp11 = con2.Origin;
-
                                         Autodesk.Revit.DB.XYZ pp21 = pp1.Add(zz2.Multiply(10));
-                                        Autodesk.Revit.DB.XYZ pp31 = pp1.Add(yy2.Multiply(10));
                                         Autodesk.Revit.DB.XYZ pp41 = pp1.Add(xx2.Multiply(10));
 
 
@@ -560,10 +542,9 @@ namespace LorroRel
 
                                         double angleX = xx2.AngleTo(xx1);
                                         double angleY = xx2.AngleTo(yy1);
-                                        double angleZ = xx2.AngleTo(zz1);
 
                                         // fix weird angle sign change at right angle, up to rounding
-                                        if (Math.Abs(angleY - Math.PI / 2.0) < 1e-9)
+                                        if (Math.Abs(angleY - Math.PI / 2.0) < JALREZO_Util._eps)
                                         {
                                             angleX = -angleX;
                                         }
@@ -584,7 +565,6 @@ namespace LorroRel
                                         
 
                                         pp21 = pp1.Add(zz2.Multiply(10));
-                                        pp31 = pp1.Add(yy2.Multiply(10));
                                         pp41 = pp1.Add(xx2.Multiply(10));
 
                                         // Tilt is set by turning about the terminal's X axis until

@@ -142,7 +142,6 @@ namespace LorroRel {
       this.steps[this.nSteps].p1 = pStart.point;
       this.steps[this.nSteps].pStart = pStart;
 
-      XYZ pt = new XYZ(0.0, 0.0, 0.0);
       JALREZO_StrategyPoint localStart = new JALREZO_StrategyPoint();
       localStart.dir = pStart.dir;
       localStart.norm = pStart.norm;

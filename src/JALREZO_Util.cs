@@ -92,8 +92,7 @@ namespace LorroRel
         else
         {
           // doesn't have the correct version of Calberix PathPlus loaded
-          Exception e = new InvalidOperationException("Incorrect version of Calberix PathPlus. Contact the manufacturer for further info.");
-          throw e;
+          throw new InvalidOperationException("Incorrect version of Calberix PathPlus. Contact the manufacturer for further info.");
         }
       }
     }
@@ -102,12 +101,12 @@ namespace LorroRel
     /// The comparison is strict, so a value exactly equal to the tolerance is not zero:
     /// IsZero(1e-9) is false.
     /// </summary>
-    public static bool IsZero(double a, double tolerance = 0.000000001)
+    public static bool IsZero(double a, double tolerance = _eps)
     {
       return tolerance > Math.Abs(a);
     }
 
-    public static bool IsEqual(double a, double b, double tolerance = 0.000000001)
+    public static bool IsEqual(double a, double b, double tolerance = _eps)
     {
       // Because the absolute difference is used, the order of a and b does not matter.
       return IsZero(b - a, tolerance);
@@ -279,7 +278,7 @@ namespace LorroRel
             // The override settings are a copy. The red colour takes effect only once they are
             // written back with SetFilterOverrides.
             OverrideGraphicSettings ogsP = v3.GetFilterOverrides(filter.Id);
-            ogsP.SetProjectionLineColor(new Autodesk.Revit.DB.Color((byte)255, (byte)0, (byte)0));
+            ogsP.SetProjectionLineColor(new Autodesk.Revit.DB.Color(255, 0, 0));
 
             v3.SetFilterOverrides(filter.Id, ogsP);
 
@@ -474,12 +473,12 @@ namespace LorroRel
             return false;
 
           // create category set containing the required category of the intended elements - Cable Tray and CableTrayFitting
-          Category catctf = doc.Settings.Categories.get_Item(BuiltInCategory.OST_CableTray);
+          Category catct = doc.Settings.Categories.get_Item(BuiltInCategory.OST_CableTray);
           CategorySet catset = app.Create.NewCategorySet();
-          catset.Insert(catctf);
-
-          Category catct = doc.Settings.Categories.get_Item(BuiltInCategory.OST_CableTrayFitting);
           catset.Insert(catct);
+
+          Category catctf = doc.Settings.Categories.get_Item(BuiltInCategory.OST_CableTrayFitting);
+          catset.Insert(catctf);
 
           Category ecct = doc.Settings.Categories.get_Item((BuiltInCategory)(-2008150));
           catset.Insert(ecct);

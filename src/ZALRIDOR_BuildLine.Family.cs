@@ -94,9 +94,9 @@ namespace LorroRel
 
             // Degrees to radians, e.g. 90 becomes about 1.5708. Each rotation below uses the
             // negated angle.
-            dAx = (double)rotx* Math.PI/180;
-            dAy = (double)roty * Math.PI / 180;
-            dAz = (double)rotz * Math.PI / 180;
+            dAx = rotx* Math.PI/180;
+            dAy = roty * Math.PI / 180;
+            dAz = rotz * Math.PI / 180;
 
             // Case split by which angles are zero; bSkip makes the cases exclusive, so at most one
             // block runs. Within a block, each rotation is applied only for a nonzero angle.

@@ -80,7 +80,6 @@ namespace LorroRel {
 
     public void WriteXline(string ty) {
       if (sw != null) {
-        string sep = ";";
         sw.Write(ty);
         sw.Write(sw.NewLine);
       }
@@ -90,7 +89,7 @@ namespace LorroRel {
       if (sw != null) {
         sw.Close();
         // The count shown is row - 2, e.g. three WriteXfile calls give 5 - 2 = 3.
-        TaskDialog.Show("Calberix PathPlus", "Points exported to " + partner + ": " + ((int)(row - 2)).ToString());
+        TaskDialog.Show("Calberix PathPlus", "Points exported to " + partner + ": " + (row - 2).ToString());
       }
     } // closeXfile
 
@@ -149,7 +148,7 @@ namespace LorroRel {
                             Type.Missing);
           excelWb.Close(false, Type.Missing, Type.Missing);
           excelApp.Quit();
-          TaskDialog.Show("Calberix PathPlus", "Points exported to ZALRIDOR: " + ((int)(row - 2)).ToString());
+          TaskDialog.Show("Calberix PathPlus", "Points exported to ZALRIDOR: " + (row - 2).ToString());
         }
       }
     } // close exchange
