@@ -104,22 +104,22 @@ namespace LorroRel
             {
                 if (rotx != 0)
                 {
-                    XYZ p9 = new XYZ(px, py, pz);
+                    XYZ origin1 = new XYZ(px, py, pz);
                     // Axis lines are 100 units long from the point (px, py, pz); only the
                     // direction matters, along X here.
-                    XYZ p10 = new XYZ(px + 100, py, pz);
-                    Line ay9 = Line.CreateBound(p9, p10);
-                    ElementTransformUtils.RotateElement(doc, famInst.Id, ay9, -dAx);
+                    XYZ x1 = new XYZ(px + 100, py, pz);
+                    Line line1 = Line.CreateBound(origin1, x1);
+                    ElementTransformUtils.RotateElement(doc, famInst.Id, line1, -dAx);
                 }
 
                 if (roty != 0)
                 {
-                    XYZ p11 = new XYZ(px, py, pz);
+                    XYZ origin1 = new XYZ(px, py, pz);
                     // This axis runs along Z even though it carries the roty angle, and the px/py
                     // + 100 axes below carry rotx and rotz.
-                    XYZ p12 = new XYZ(px, py, pz + 100);
-                    Line ay10 = Line.CreateBound(p11, p12);
-                    ElementTransformUtils.RotateElement(doc, famInst.Id, ay10, -dAy);
+                    XYZ z1 = new XYZ(px, py, pz + 100);
+                    Line line1 = Line.CreateBound(origin1, z1);
+                    ElementTransformUtils.RotateElement(doc, famInst.Id, line1, -dAy);
                 }
 
                 // With rotz zero, only the X then Z turns apply, and later branches are skipped.
@@ -130,27 +130,27 @@ namespace LorroRel
             {
                 if (roty == 0)
                 {
-                    XYZ p13 = new XYZ(px, py, pz);
-                    XYZ p14 = new XYZ(px, py + 100, pz);
-                    Line ay11 = Line.CreateBound(p13, p14);
-                    ElementTransformUtils.RotateElement(doc, famInst.Id, ay11, -dAz);
+                    XYZ origin1 = new XYZ(px, py, pz);
+                    XYZ y1 = new XYZ(px, py + 100, pz);
+                    Line line1 = Line.CreateBound(origin1, y1);
+                    ElementTransformUtils.RotateElement(doc, famInst.Id, line1, -dAz);
                 }
                 else
                 {
                     if (rotz != 0)
                     {
-                        XYZ p13 = new XYZ(px, py, pz);
-                        XYZ p14 = new XYZ(px, py + 100, pz);
-                        Line ay11 = Line.CreateBound(p13, p14);
-                        ElementTransformUtils.RotateElement(doc, famInst.Id, ay11, -dAz);
+                        XYZ origin1 = new XYZ(px, py, pz);
+                        XYZ y1 = new XYZ(px, py + 100, pz);
+                        Line line1 = Line.CreateBound(origin1, y1);
+                        ElementTransformUtils.RotateElement(doc, famInst.Id, line1, -dAz);
                     }
 
                     if (roty != 0)
                     {
-                        XYZ p11 = new XYZ(px, py, pz);
-                        XYZ p12 = new XYZ(px, py, pz + 100);
-                        Line ay10 = Line.CreateBound(p11, p12);
-                        ElementTransformUtils.RotateElement(doc, famInst.Id, ay10, -dAy);
+                        XYZ origin1 = new XYZ(px, py, pz);
+                        XYZ z1 = new XYZ(px, py, pz + 100);
+                        Line line1 = Line.CreateBound(origin1, z1);
+                        ElementTransformUtils.RotateElement(doc, famInst.Id, line1, -dAy);
                     }
                 }
 
@@ -163,40 +163,39 @@ namespace LorroRel
             {
                 if (rotz != 0)
                 {
-                    XYZ p15 = new XYZ(px, py, pz);
-                    XYZ p16 = new XYZ(px, py + 100, pz);
-                    Line ay12 = Line.CreateBound(p15, p16);
-                    ElementTransformUtils.RotateElement(doc, famInst.Id, ay12, -dAz);
+                    XYZ origin1 = new XYZ(px, py, pz);
+                    XYZ y1 = new XYZ(px, py + 100, pz);
+                    Line line1 = Line.CreateBound(origin1, y1);
+                    ElementTransformUtils.RotateElement(doc, famInst.Id, line1, -dAz);
                     bSkip = true;
                 }
 
                 if (rotx != 0)
                 {
-                    XYZ p17 = new XYZ(px, py, pz);
-                    XYZ p18 = new XYZ(px + 100, py, pz);
-                    Line ay13 = Line.CreateBound(p17, p18);
-                    ElementTransformUtils.RotateElement(doc, famInst.Id, ay13, -dAx);
+                    XYZ origin1 = new XYZ(px, py, pz);
+                    XYZ x1 = new XYZ(px + 100, py, pz);
+                    Line line1 = Line.CreateBound(origin1, x1);
+                    ElementTransformUtils.RotateElement(doc, famInst.Id, line1, -dAx);
                     bSkip = true;
-                };
-            };
+                }
+            }
 
             // Reached when no earlier block ran. The X turn comes first, then the Y-axis turn by
             // rotz and the Z-axis turn by roty, as in the blocks above.
             if (!bSkip)
             {
-                XYZ p1 = new XYZ(px, py, pz);
-                XYZ p2 = new XYZ(px + 100, py, pz);
-                Line ay = Line.CreateBound(p1, p2);
-                ElementTransformUtils.RotateElement(doc, famInst.Id, ay, -dAx);
+                XYZ origin1 = new XYZ(px, py, pz);
+                XYZ x1 = new XYZ(px + 100, py, pz);
+                Line line1 = Line.CreateBound(origin1, x1);
+                ElementTransformUtils.RotateElement(doc, famInst.Id, line1, -dAx);
 
-                XYZ p5 = new XYZ(px, py + 100, pz);
-                ElementTransformUtils.RotateElement(doc, famInst.Id, Line.CreateBound(p1, p5), -dAz);
+                XYZ y1 = new XYZ(px, py + 100, pz);
+                ElementTransformUtils.RotateElement(doc, famInst.Id, Line.CreateBound(origin1, y1), -dAz);
 
-                XYZ p3 = new XYZ(px, py, pz);
-                XYZ p4 = new XYZ(px, py, pz + 100);
-                Line ay2 = Line.CreateBound(p3, p4);
-                ElementTransformUtils.RotateElement(doc, famInst.Id, ay2, -dAy);
-            };
+                XYZ z1 = new XYZ(px, py, pz + 100);
+                Line line2 = Line.CreateBound(origin1, z1);
+                ElementTransformUtils.RotateElement(doc, famInst.Id, line2, -dAy);
+            }
         }
 
     }
