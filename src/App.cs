@@ -116,7 +116,7 @@ namespace LorroRel
                                         // they are non-empty.
                                         if (Item.Id.Substring(0, 3) == "ID_")
                                         {
-                                            tMsg = lang.GetMessage(Item.Id.ToString());
+                                            tMsg = lang.GetMessage(Item.Id);
                                             // The table marks a line break with the two literal
                                             // characters backslash and n, not a real newline. Only
                                             // the first one is split, e.g. "Draw\nLine" becomes
@@ -206,8 +206,6 @@ namespace LorroRel
             // third, at index 2.
             if (rItemsEx0.Count > 1)
             {
-                PushButton btn0l1 = rItemsEx0[0] as PushButton;
-                PushButton btn0l2 = rItemsEx0[1] as PushButton;
                 Autodesk.Revit.UI.ComboBox cBox = rItemsEx0[2] as Autodesk.Revit.UI.ComboBox;
                 if (cBox != null)
                 {
@@ -616,20 +614,12 @@ namespace LorroRel
             // solid colour.
             LinearGradientBrush linearGradientBrush
                 = new LinearGradientBrush();
-            LinearGradientBrush linearGradientBrushEx
-                = new LinearGradientBrush();
             linearGradientBrush.StartPoint = new System.Windows.Point(0, 0);
             linearGradientBrush.EndPoint = new System.Windows.Point(0, 1);
             linearGradientBrush.GradientStops.Add(
             new GradientStop(System.Windows.Media.Colors.LightGray, 0.0));
             linearGradientBrush.GradientStops.Add(
                 new GradientStop(System.Windows.Media.Colors.LightGray, 1));
-            linearGradientBrushEx.StartPoint = new System.Windows.Point(0, 0);
-            linearGradientBrushEx.EndPoint = new System.Windows.Point(0, 1);
-            linearGradientBrushEx.GradientStops.Add(
-            new GradientStop(System.Windows.Media.Colors.White, 0.0));
-            linearGradientBrushEx.GradientStops.Add(
-                new GradientStop(System.Windows.Media.Colors.OrangeRed, 1));
 
             // Panels can only be styled and tagged through the AdWindows ribbon. They are matched
             // by Source.Name, which equals the name passed to CreateRibbonPanel.

@@ -271,23 +271,23 @@ namespace LorroRel
 
                                 // nMode is declared outside the loop, so a point matching no axis
                                 // keeps the previous segment's mode.
-                                if (pp3.IsAlmostEqualTo(pp, 0.001)) nMode = 1;
-                                if (pp3n.IsAlmostEqualTo(pp, 0.001)) nMode = 1;
-                                if (pp4.IsAlmostEqualTo(pp, 0.001)) nMode = 2;
-                                if (pp4n.IsAlmostEqualTo(pp, 0.001)) nMode = 2;
-                                if (pp5.IsAlmostEqualTo(pp, 0.001)) nMode = 3;
-                                if (pp5n.IsAlmostEqualTo(pp, 0.001)) nMode = 3;
+                                if (pp3.IsAlmostEqualTo(pp, 0.001)) nMode = CASE_UP;
+                                if (pp3n.IsAlmostEqualTo(pp, 0.001)) nMode = CASE_UP;
+                                if (pp4.IsAlmostEqualTo(pp, 0.001)) nMode = CASE_NORM;
+                                if (pp4n.IsAlmostEqualTo(pp, 0.001)) nMode = CASE_NORM;
+                                if (pp5.IsAlmostEqualTo(pp, 0.001)) nMode = CASE_RIGHT;
+                                if (pp5n.IsAlmostEqualTo(pp, 0.001)) nMode = CASE_RIGHT;
 
                                 // For a turn, the old connector is pulled back half the tray size
                                 // and the new tray starts half a size sideways, towards the next
                                 // point, leaving room for the elbow.
-                                if(nMode == 3)
+                                if(nMode == CASE_RIGHT)
                                 {
                                     width2 = width;
                                     topTerminalPosition = pp1.Add(xx1.Multiply((pp5n.IsAlmostEqualTo(pp, 0.001) ? -width2 : width2) / 2));
                                     con.Origin = con.Origin.Add(zz1.Multiply(-width2 / 2));
                                 }
-                                if (nMode == 2)
+                                if (nMode == CASE_NORM)
                                 {
                                     width2 = height;
                                     topTerminalPosition = pp1.Add(yy1.Multiply((pp4n.IsAlmostEqualTo(pp, 0.001) ? -width2 : width2) / 2));
@@ -316,14 +316,14 @@ namespace LorroRel
                                     {
                                         con.ConnectTo(con2);
 
-                                        if (nMode != 1)
+                                        if (nMode != CASE_UP)
                                         {
                                             // Elbows are placed only on turns; a straight run is
                                             // joined directly.
                                             FamilyInstance newFitting = doc.Create.NewElbowFitting(con, con2);
                                             newFitting.LookupParameter("JALREZO_LABEL").Set("JALREZO_LINE_L1");
 
-                                            if (nMode == 2)
+                                            if (nMode == CASE_NORM)
                                             {
                                                 foreach (Parameter param in newFitting.Parameters)
                                                 {
@@ -353,7 +353,7 @@ namespace LorroRel
                                 cm2.get_Parameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM).Set(height);
 
                                 // rotate 90 degrees about terminal connector
-                                if (nMode == 2)
+                                if (nMode == CASE_NORM)
                                 {
                                     // Further turning is done only when the BasisY turn is not
                                     // level; the sign of the rotation depends on which quadrant
@@ -408,7 +408,7 @@ namespace LorroRel
                                     }
                                 }
                                 // rotate 90 degrees about terminal connector
-                                if (nMode == 3)
+                                if (nMode == CASE_RIGHT)
                                 {
                                     if (Math.Abs(pp3.Z - pp5.Z) > 0.001)
                                     {
