@@ -30,7 +30,7 @@ namespace LorroRel
             string blockfolder = "C:\\ZALRIDOR\\REVIT\\blocks\\";
             string templatefamily = "";
 
-            //get data from Exel sheet
+            //get data from Excel sheet
             xlApp = new Microsoft.Office.Interop.Excel.Application();
             xlBook = xlApp.Workbooks.Open("c:\\ZALRIDOR\\REVIT\\xchange.xlsx");
             xlSheet = (Microsoft.Office.Interop.Excel.Worksheet)xlBook.Worksheets["Xchange"];
